@@ -2,6 +2,9 @@ using MelonLoader;
 using UnityEngine;
 using HarmonyLib;
 
+[assembly: MelonInfo(typeof(Richman11Accessibility.Main), "Richman11Accessibility", "1.0.0", "Richman11Accessibility")]
+[assembly: MelonGame]
+
 namespace Richman11Accessibility
 {
     /// <summary>

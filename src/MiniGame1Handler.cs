@@ -154,7 +154,7 @@ namespace Richman11Accessibility
             int playerIdx = GameManager.Instance.GetNowP();
             GameManager.Instance.Game_TouchEvent(
                 Msg: eTouchType.eDown,
-                isRight: false,
+                pIsMobile: false,
                 Sel: joyType,
                 ScreenPos: playerIdx,
                 x: 0,

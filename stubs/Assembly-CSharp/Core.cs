@@ -101,6 +101,8 @@ public partial class GameManager : MonoBehaviour
 
     public int iNowP;
 
+    public GameManager() { Instance = this; }
+
     public int GetNowP() => iNowP;
 
     /// <summary>In a battle the event goes to BattleScene, else to the topmost open screen.</summary>
@@ -115,7 +117,10 @@ public partial class GameManager : MonoBehaviour
 
 public partial class BattleScene : MonoBehaviour
 {
+    /// <summary>Set while a battle runs; the host or a test makes one and clears it.</summary>
     public static BattleScene Instance;
+
+    public BattleScene() { Instance = this; }
 
     /// <summary>What the mod lets through goes to the topmost open screen.</summary>
     public void CheckTouchEvent(eTouchType type, bool bui, eJoyType state, int p, float value1, float value2)

@@ -1,0 +1,74 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using MelonLoader;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Richman11Accessibility.Tests
+{
+    /// <summary>
+    /// Starts the mod once for the whole run, as the example host does: the type named by the
+    /// assembly's MelonInfo, OnInitializeMelon, the "main" scene, then a game scene. Records every
+    /// console line, so what Tolk speaks can be read back (DebugLogger.VerboseMode logs it).
+    /// </summary>
+    public sealed class ModFixture
+    {
+        private const string TolkPrefix = "[STATE] [Tolk] ";
+        private readonly Recorder _recorder = new Recorder();
+
+        public MelonMod Mod { get; }
+
+        public ModFixture()
+        {
+            Console.SetOut(_recorder);
+            DebugLogger.VerboseMode = true;
+            new GameManager();
+            var info = typeof(Main).Assembly.GetCustomAttribute<MelonInfoAttribute>();
+            Mod = (MelonMod)Activator.CreateInstance(info.SystemType);
+            Mod.OnInitializeMelon();
+            Mod.OnSceneWasLoaded(0, "main");
+            Mod.OnSceneWasLoaded(1, "game");
+        }
+
+        /// <summary>Every console line since the last Clear.</summary>
+        public List<string> Log => _recorder.Lines;
+
+        /// <summary>What was spoken since the last Clear, in order.</summary>
+        public List<string> Spoken => Log.Where(l => l.StartsWith(TolkPrefix)).Select(l => l.Substring(TolkPrefix.Length)).ToList();
+
+        /// <summary>Everything spoken since the last Clear, one line each.</summary>
+        public string Said => string.Join("\n", Spoken);
+
+        public void Clear() => _recorder.Lines.Clear();
+
+        /// <summary>One frame with these keys down: time moves on, coroutines step, then OnUpdate.</summary>
+        public void Frame(params KeyCode[] keys)
+        {
+            Input.SetKeys(keys);
+            Time.Advance(1f / 60f);
+            MelonCoroutines.Step();
+            Mod.OnUpdate();
+            Input.SetKeys();
+        }
+
+        /// <summary>Frames with no key pass for this long.</summary>
+        public void Wait(float seconds)
+        {
+            for (float t = 0f; t < seconds; t += 1f / 60f) Frame();
+        }
+
+        private sealed class Recorder : StringWriter
+        {
+            public readonly List<string> Lines = new List<string>();
+            public override void WriteLine(string value) { lock (Lines) Lines.Add(value); }
+        }
+    }
+
+    [CollectionDefinition("Mod")]
+    public class ModCollection : ICollectionFixture<ModFixture> { }
+}
