@@ -282,9 +282,9 @@ namespace Richman11Accessibility
                     if (data.info?.roomInfo != null)
                     {
                         int onlineId = data.info.roomInfo.GetOnlineID();
-                        // Battle type 1 takes its map name from the boss table and all other types
+                        // Battle type 2 (boss) takes its map name from the boss table and all other types
                         // from the online table.
-                        map = data.info.roomInfo.GetBattleType() == 1
+                        map = data.info.roomInfo.GetBattleType() == 2
                             ? DataManager.Instance.Boss_GetMapName(onlineId)
                             : DataManager.Instance.Online_GetMapName(onlineId);
                     }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using HarmonyLib;
 using MelonLoader;
 using UnityEngine;
 using Xunit;
@@ -14,11 +15,12 @@ namespace Richman11Accessibility.Tests
     /// <summary>
     /// Starts the mod once for the whole run, as the example host does: the type named by the
     /// assembly's MelonInfo, OnInitializeMelon, the "main" scene, then a game scene. Records every
-    /// console line, so what Tolk speaks can be read back (DebugLogger.VerboseMode logs it).
+    /// console line, and every line given to Tolk.Output (handlers switch DebugLogger's verbose
+    /// log on and off, so speech is read at Tolk itself).
     /// </summary>
     public sealed class ModFixture
     {
-        private const string TolkPrefix = "[STATE] [Tolk] ";
+        private static readonly List<string> SpokenLines = new List<string>();
         private readonly Recorder _recorder = new Recorder();
 
         public MelonMod Mod { get; }
@@ -26,7 +28,8 @@ namespace Richman11Accessibility.Tests
         public ModFixture()
         {
             Console.SetOut(_recorder);
-            DebugLogger.VerboseMode = true;
+            new Harmony("Richman11Accessibility.Tests").Patch(AccessTools.Method(typeof(Tolk), nameof(Tolk.Output)),
+                postfix: new HarmonyMethod(typeof(ModFixture), nameof(Output_Postfix)));
             new GameManager();
             var info = typeof(Main).Assembly.GetCustomAttribute<MelonInfoAttribute>();
             Mod = (MelonMod)Activator.CreateInstance(info.SystemType);
@@ -39,12 +42,21 @@ namespace Richman11Accessibility.Tests
         public List<string> Log => _recorder.Lines;
 
         /// <summary>What was spoken since the last Clear, in order.</summary>
-        public List<string> Spoken => Log.Where(l => l.StartsWith(TolkPrefix)).Select(l => l.Substring(TolkPrefix.Length)).ToList();
+        public List<string> Spoken => SpokenLines.ToList();
 
         /// <summary>Everything spoken since the last Clear, one line each.</summary>
         public string Said => string.Join("\n", Spoken);
 
-        public void Clear() => _recorder.Lines.Clear();
+        public void Clear()
+        {
+            _recorder.Lines.Clear();
+            SpokenLines.Clear();
+        }
+
+        private static void Output_Postfix(string text)
+        {
+            if (!string.IsNullOrEmpty(text)) SpokenLines.Add(text);
+        }
 
         /// <summary>One frame with these keys down: time moves on, coroutines step, then OnUpdate.</summary>
         public void Frame(params KeyCode[] keys)

@@ -90,7 +90,7 @@ public class UIManager
     internal void MarkClosed(BaseUIAction screen) => _open.Remove(screen);
 }
 
-public static class GameEntry
+public static partial class GameEntry
 {
     public static UIManager UI = new UIManager();
 }
@@ -159,18 +159,37 @@ public partial class BattleMgr
     public static MiniGameMgr MiniGame;
     public static BattleData Data;
 
+    // Names that mean one kind of square share a value (GameHandler, BattleMenuHandler, MapBrowseHandler,
+    // OrtHandler and CardUseHandler spell them differently); names in one switch stay distinct.
     public enum eGridType
     {
-        Land, StopCunt, Street, BStreet, Ming, MIN_STREET,
-        Arrow, Arrow2, BackJail, Bank, Building, CashNegative, CashPositive, ComeBackStart, FortuneStart,
-        GiveBonus, GiveCard, GotoHospital, Ground, Ground2, Home, Magic, MiniGame, News, Stock,
-        sBank, sBomb, sBonus, sBuilding, sCard, sCardAdd, sCharge, sHospital, sLetout, sMagic, sMiniGame,
-        sNews, sPrison, sRandom, sRandomBuilding, sShop, sStreet, sTrap
+        Ground = 1, Street = 1, sStreet = 1, Land = 1, MIN_STREET = 1,
+        Ground2 = 2, BStreet = 2, Ming = 2, sBuilding = 2, StopCunt = 2,
+        Bank = 3, sBank = 3,
+        Building = 4, sShop = 4,
+        GiveBonus = 5, sLetout = 5,
+        Stock = 6,
+        GiveCard = 7, sCard = 7,
+        sCardAdd = 8,
+        Arrow = 9, sRandom = 9,
+        Arrow2 = 10, sRandomBuilding = 10,
+        BackJail = 11, sPrison = 11,
+        GotoHospital = 12, sHospital = 12,
+        CashPositive = 13, sBonus = 13,
+        CashNegative = 14, sCharge = 14,
+        Magic = 15, sMagic = 15,
+        News = 16, sNews = 16,
+        MiniGame = 17, sMiniGame = 17,
+        sTrap = 18,
+        sBomb = 19,
+        ComeBackStart = 20,
+        FortuneStart = 21,
+        Home = 22
     }
 
-    public enum eGroundType { Hotel }
+    public enum eGroundType { None, Hotel }
     public enum eNpcType { Good, Bomb, Mine, Stop, SuperStop, TimeBomb }
-    public enum eTrapType { Cableway, DoubleRotate, OpenClose, Pipe, RandomMove, Rotate, Twister, UpDown, Volcano }
+    public enum eTrapType { UpDown = 1, Rotate = 2, Volcano = 3, Cableway = 4, DoubleRotate = 5, Twister = 6, Pipe = 7, RandomMove = 8, OpenClose = 9 }
 }
 
 /// <summary>The board and its players (BattleMgr.Base).</summary>
@@ -185,7 +204,8 @@ public partial class MiniGameMgr { }
 /// <summary>One player in a battle.</summary>
 public partial class BattleBaseInfo
 {
-    public enum eStepType { StepBegin, sShowButton, UseCard, eStep_TurnHandDice, eStock }
+    // The turn's first step shows the button bar and waits for the dice: one step, three spellings.
+    public enum eStepType { StepBegin = 1, sShowButton = 1, eStep_TurnHandDice = 1, UseCard = 2, eStock = 3 }
 }
 
 public partial class PlayerManager

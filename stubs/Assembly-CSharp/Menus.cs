@@ -9,15 +9,8 @@ using UnityEngine.UI;
 
 public partial class DataManager
 {
-    public string GetText(int id) => Lookup("GetText", id);
-    public string Staff_GetName(int id) => Lookup("Staff_GetName", id);
     public string Boss_GetMapName(int id) => Lookup("Boss_GetMapName", id);
     public string Online_GetMapName(int id) => Lookup("Online_GetMapName", id);
-}
-
-public partial class PlayerManager
-{
-    public cRoomInfo RoomInfo = new cRoomInfo();
 }
 
 /// <summary>The room being set up or listed in the lobby.</summary>

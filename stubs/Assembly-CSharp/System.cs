@@ -135,7 +135,6 @@ public partial class PlayerManager
 public partial class cRoomInfo
 {
     public int net;
-    public sNetStaffInfo[] player = new sNetStaffInfo[0];
 }
 
 public partial class DataManager

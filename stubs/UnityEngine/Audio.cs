@@ -11,6 +11,10 @@ namespace UnityEngine
     public class AudioClip : Object
     {
         public float length { get; internal set; }
+
+        /// <summary>An empty clip of the given length in samples (Unity's AudioClip.Create).</summary>
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
+            => new AudioClip { name = name, length = frequency > 0 ? (float)lengthSamples / frequency : 0f };
     }
 
     public class AudioSource : Behaviour

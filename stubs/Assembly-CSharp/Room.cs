@@ -1,0 +1,409 @@
+// Stand-in for the game's room lobby (uRoomEdit), help screen (uHelp), popups (uPopup, uPopupGame),
+// save/load screens (uLoad, uSave, LoadSaveComponent and its save data), battle info panels
+// (uMessage, uMessageBoss, uMessageAssets, uMinimap), tutorial (uGuide), results screen (uFinish),
+// and the members of the shared game classes the room/popup/message files read (room seats,
+// text tables, money and map names). State is plain public fields the host and tests set; the
+// screens' own reactions to keys are not rebuilt: the host and the tests call those methods.
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>The game's callback type for popup buttons.</summary>
+public delegate void GameVoidDelegate();
+
+// ─── Room lobby ────────────────────────────────────────────────────────────────
+
+/// <summary>The room lobby: four seats, their characters and the team settings.</summary>
+public partial class uRoomEdit : BaseUIAction
+{
+    public static uRoomEdit Instance;
+
+    public bool IsOwner = true;
+    /// <summary>True while characters are chosen, false while seats/settings are chosen.</summary>
+    public bool bSelectStaff;
+    public bool bSettingFold = true;
+    public int iPlayerSelect;
+    public int iPlayerSelf;
+    /// <summary>Per seat: the index into pStaffList of its character, -1 = none.</summary>
+    public int[] pStaffSelect = { -1, -1, -1, -1 };
+    /// <summary>Staff ids of the characters on offer.</summary>
+    public int[] pStaffList = new int[0];
+    /// <summary>Per seat: the hovered character slot, -1 = none.</summary>
+    public int[] pStaffMouseIn = { -1, -1, -1, -1 };
+    public int iSettingSelect;
+    public int iTeamOptSelect;
+    public int iSelectSet;
+    public Button[] pSettingUnit = new Button[0];
+    /// <summary>Per seat row: team colour toggles named "lan", "red", "yellow", "green".</summary>
+    public Toggle[][] pTeam = new Toggle[0][];
+    /// <summary>Per seat row: control type toggles named "player", "computer", "close".</summary>
+    public Toggle[][] pSetting = new Toggle[0][];
+
+    public void OnOpenInit() { }
+
+    /// <summary>The close button: closes the screen.</summary>
+    public void OnClose() => Close();
+
+    /// <summary>Space on a seat enters character selection; other keys are the game's own.</summary>
+    public void CheckTouchEvent(eTouchType type, eJoyType state, int p, float value1 = 0f, float value2 = 0f)
+    {
+        if (state == eJoyType.Space && !bSelectStaff) bSelectStaff = true;
+    }
+
+    /// <summary>The pointer over a character: the screen redraws the character choice.</summary>
+    public void OnStaffMouseIn() => SetSelectCharacter();
+
+    public void SetPlayerData() { }
+    public void SetSelectCharacter() { }
+    public void SetSelectSetting() { }
+    public void SetSelectTeamOpt() { }
+
+    /// <summary>A seat row clicked: it becomes the selected seat.</summary>
+    public void OnPlayerClick(int i)
+    {
+        if (i >= 0) iPlayerSelect = i;
+    }
+
+    /// <summary>Character i picked for seat pos.</summary>
+    public void OnStaffClickPos(int i, int pos)
+    {
+        if (pos >= 0 && pos < pStaffSelect.Length) pStaffSelect[pos] = i;
+    }
+
+    /// <summary>The settings fold button.</summary>
+    public void OnClickSettingFold() => bSettingFold = !bSettingFold;
+
+    /// <summary>A seat option toggle changed; i is seat*10 + option.</summary>
+    public void OnChangeOpt(Toggle toggle, int i) { }
+
+    /// <summary>Removes the online player at seat pos: the seat becomes open.</summary>
+    public void KickPlayer(int pos)
+    {
+        var room = PlayerManager.Instance.RoomInfo;
+        if (room.player != null && pos >= 0 && pos < room.player.Length)
+            room.player[pos] = new sNetStaffInfo { uid = PlayerManager.RoomOpen_UID, name = "" };
+    }
+}
+
+/// <summary>One seat of an online room.</summary>
+public struct sNetStaffInfo
+{
+    public int uid;
+    public string name;
+}
+
+public partial class cRoomInfo
+{
+    public sNetStaffInfo[] player = new sNetStaffInfo[4];
+}
+
+public partial class PlayerManager
+{
+    public static int RoomClose_UID = -1;
+    public static int RoomOpen_UID = 0;
+    public static int RoomSelf_UID = -3;
+}
+
+// ─── Help screen ───────────────────────────────────────────────────────────────
+
+/// <summary>The help screen. Tabs (iNowToggle): 0 events, 1 staff, 2 boss, 3 cards, 4 buildings, 5 gods.</summary>
+public partial class uHelp : BaseUIAction
+{
+    public static uHelp Instance;
+
+    public int iNowToggle;
+    public int iStaffPage;
+    public int iMaxStaffShowNum = 8;
+    public int iSelectStaff;
+    public int[] staffList = new int[0];
+    public int iSelectBoss;
+    public int iSelectBossLevel;
+    public int[] bossList = new int[0];
+    public int[] pCardIDList = new int[0];
+
+    public void OnOpenInit() { }
+
+    public void CheckTouchEvent(eTouchType type, eJoyType state, int p, float value1 = 0f, float value2 = 0f) { }
+
+    /// <summary>A tab toggle changed: the tab that turns on is shown.</summary>
+    public void OnClickTab(Toggle toggle, int i)
+    {
+        if (toggle != null && toggle.isOn) iNowToggle = i;
+    }
+
+    public void SetStaffInfoData() { }
+    public void SetBossInfoData() { }
+    public void OnClickCard(int data) { }
+    public void SetScrollShow(float add) { }
+}
+
+// ─── Popups ────────────────────────────────────────────────────────────────────
+
+/// <summary>What a popup shows. btnflag: 0 no buttons, 1 confirm only, 2 confirm and cancel.</summary>
+public class sPopupInfo
+{
+    public int btnflag;
+    public string btnstrok = "";
+    public string btnstrcancel = "";
+    public string title = "";
+    public string str = "";
+    public GameVoidDelegate onSure;
+}
+
+/// <summary>The menu popup. Open(layer, info) shows info; the confirm button runs its callback.</summary>
+public partial class uPopup : BaseUIAction
+{
+    public static uPopup Instance;
+
+    public sPopupInfo pPopupInfo = new sPopupInfo();
+
+    public sPopupInfo SetPopupInfo(int btnflag, string str, string title, GameVoidDelegate onSure)
+    {
+        return new sPopupInfo { btnflag = btnflag, str = str, title = title, onSure = onSure };
+    }
+
+    public void Open(int layerID, sPopupInfo info)
+    {
+        m_layerID = layerID;
+        pPopupInfo = info;
+        Open((object)info);
+    }
+
+    public void OnOpenInit() { }
+
+    public void CheckTouchEvent(eTouchType type, eJoyType state, int p, float value1 = 0f, float value2 = 0f) { }
+
+    public void OnClose() => Close();
+
+    public void OnSureClick()
+    {
+        var onSure = pPopupInfo?.onSure;
+        OnClose();
+        onSure?.Invoke();
+    }
+
+    public void OnCancelClick() => OnClose();
+}
+
+/// <summary>The in-battle popup; the game fills pPopupInfo before opening it.</summary>
+public partial class uPopupGame : BaseUIAction
+{
+    public static uPopupGame Instance;
+
+    public sPopupInfo pPopupInfo = new sPopupInfo();
+
+    public void OnOpenInit() { }
+
+    public void CheckTouchEvent(eTouchType type, eJoyType state, int p, float value1 = 0f, float value2 = 0f) { }
+
+    public void OnClose() => Close();
+
+    public void OnSureClick()
+    {
+        var onSure = pPopupInfo?.onSure;
+        OnClose();
+        onSure?.Invoke();
+    }
+
+    public void OnCancelClick() => OnClose();
+}
+
+// ─── Save and load ─────────────────────────────────────────────────────────────
+
+/// <summary>The load screen. iSelect: 0 is the auto slot, then the manual slots.</summary>
+public partial class uLoad : BaseUIAction
+{
+    public static uLoad Instance;
+
+    public int iSelect;
+
+    public void OnOpenInit() { }
+
+    public void CheckTouchEvent(eTouchType type, eJoyType state, int p, float value1 = 0f, float value2 = 0f) { }
+
+    public void SetSelect() { }
+}
+
+/// <summary>The save screen.</summary>
+public partial class uSave : BaseUIAction
+{
+    public static uSave Instance;
+
+    public void OnOpenInit() { }
+
+    public void CheckTouchEvent(eTouchType type, eJoyType state, int p, float value1 = 0f, float value2 = 0f) { }
+
+    /// <summary>The save button: the game saves, then the screen closes.</summary>
+    public void OnClickSave() => Close();
+
+    /// <summary>The back button: closes the screen.</summary>
+    public void OnCloseUIClickBack() => Close();
+}
+
+/// <summary>The saved games: one auto slot and the manual slots, null when empty.</summary>
+public class LoadSaveComponent
+{
+    public enum eSaveType { Auto, Manual }
+
+    public sSaveData AutoSave;
+    public sSaveData[] ManualSaves = new sSaveData[10];
+
+    public object Load(eSaveType type, int index, bool bShow)
+    {
+        if (type == eSaveType.Auto) return AutoSave;
+        if (index < 0 || index >= ManualSaves.Length) return null;
+        return ManualSaves[index];
+    }
+}
+
+/// <summary>One saved game; date is milliseconds since the Unix epoch.</summary>
+public class sSaveData
+{
+    public sSaveInfo info = new sSaveInfo();
+    public long date;
+}
+
+/// <summary>The battle state in a save.</summary>
+public class sSaveInfo
+{
+    public cRoomInfo roomInfo = new cRoomInfo();
+    public int iNowDay;
+}
+
+public static partial class GameEntry
+{
+    public static LoadSaveComponent LoadSave = new LoadSaveComponent();
+}
+
+// ─── Battle info panels ────────────────────────────────────────────────────────
+
+/// <summary>The player info panel; iSelect is the row shown.</summary>
+public partial class uMessage : BaseUIAction
+{
+    public static uMessage Instance;
+
+    public int iSelect;
+
+    public void OnOpenInit() { }
+
+    public void CheckTouchEvent(eTouchType type, eJoyType state, int p, float value1 = 0f, float value2 = 0f) { }
+
+    public void SetSelect() { }
+}
+
+/// <summary>The boss intro panel: texts at "Di/Title/name" and "Di/Title/Text", and one skill
+/// unit per skill with a child "title".</summary>
+public partial class uMessageBoss : BaseUIAction
+{
+    public static uMessageBoss Instance;
+
+    public Transform[] skillunit = new Transform[0];
+
+    public void OnOpenInit() { }
+
+    public void CheckTouchEvent(eTouchType type, eJoyType state, int p, float value1 = 0f, float value2 = 0f) { }
+}
+
+/// <summary>The assets panel: "Di/Title/place", and iShowNum rows with children "name", "build", "number".</summary>
+public partial class uMessageAssets : BaseUIAction
+{
+    public static uMessageAssets Instance;
+
+    public int iShowNum;
+    public Transform[] pDataList = new Transform[0];
+
+    public void OnOpenInit() { }
+
+    public void CheckTouchEvent(eTouchType type, eJoyType state, int p, float value1 = 0f, float value2 = 0f) { }
+}
+
+/// <summary>The map overview: texts at "Message/model|gift|cash|deposit|price|condition".</summary>
+public partial class uMinimap : BaseUIAction
+{
+    public static uMinimap Instance;
+
+    public void OnOpenInit() { }
+}
+
+// ─── Tutorial and results ──────────────────────────────────────────────────────
+
+/// <summary>One tutorial step: data[2] is the info type (0 text, 1 next, 2 confirm, 3 card);
+/// eft[0] is the card id for type 3.</summary>
+public class BaseGuideStep
+{
+    public int[] data = new int[3];
+    public int[] eft = new int[1];
+}
+
+/// <summary>The tutorial overlay. texInfo holds the step's Text.</summary>
+public partial class uGuide : BaseUIAction
+{
+    public static uGuide Instance;
+
+    public BaseGuideStep pNowStep;
+    public Transform texInfo;
+    /// <summary>True while the tutorial waits for the player's key.</summary>
+    public bool bWait = true;
+
+    public bool IsWait() => bWait;
+
+    public void SetStep(int step) { }
+
+    public void CheckTouchEvent(eTouchType type, eJoyType state, int p, float value1 = 0f, float value2 = 0f) { }
+}
+
+/// <summary>The results screen: "Title/Txt1", "Finish/Name/Text", "Finish/Cash/Title",
+/// "Finish/Deposit/Title", "Finish/Land/Title", and the battle info panel "message" with "message/text".</summary>
+public partial class uFinish : BaseUIAction
+{
+    public static uFinish Instance;
+
+    public void OnOpenInit() { }
+
+    public void CheckTouchEvent(eTouchType type, eJoyType state, int p, float value1 = 0f, float value2 = 0f) { }
+
+    /// <summary>The battle info button: shows or hides the "message" panel.</summary>
+    public void OnMessageClick()
+    {
+        var message = AssetTransf.Find("message");
+        if (message != null) message.gameObject.SetActive(!message.gameObject.activeSelf);
+    }
+}
+
+// ─── Shared game classes ───────────────────────────────────────────────────────
+
+public partial class DataManager
+{
+    public string Staff_GetDesc(int id) => Lookup("Staff_GetDesc", id);
+    public int[] Skill_GetSkillList(int id, int level) => LookupIds("Skill_GetSkillList", id, level);
+    public string Skill_GetSkillName(int id) => Lookup("Skill_GetSkillName", id);
+    public string Skill_GetSkillDesc(int id) => Lookup("Skill_GetSkillDesc", id);
+    public int[] Help_GetList() => LookupIds("Help_GetList");
+    public string Help_GetName(int id) => Lookup("Help_GetName", id);
+    public string Help_GetNote(int id) => Lookup("Help_GetNote", id);
+    public int[] Rule_GetShowHelpBuildB() => LookupIds("Rule_GetShowHelpBuildB");
+    public string Rule_GetBuildBName(int id) => Lookup("Rule_GetBuildBName", id);
+    public string Rule_GetBuildBNote(int id) => Lookup("Rule_GetBuildBNote", id);
+    public int[] Npc_GetShowHelpGod() => LookupIds("Npc_GetShowHelpGod");
+    public int Npc_GetNpcMode(int id) => int.TryParse(Lookup("Npc_GetNpcMode", id), out var mode) ? mode : 0;
+    public string Npc_GetNote(int id, int index) => Lookup("Npc_GetNote", id, index);
+
+    /// <summary>The number with sep between groups of three digits, e.g. 1,234,567.</summary>
+    public string GetNumberStr(long value, char sep) => value.ToString("N0", System.Globalization.CultureInfo.InvariantCulture).Replace(',', sep);
+
+    /// <summary>An id list from Table, written as "1,2,3" (e.g. key "Help_GetList"); empty if not filled.</summary>
+    internal static int[] LookupIds(string method, params object[] args)
+    {
+        var key = method + string.Concat(args.Select(a => ":" + a));
+        if (!Table.TryGetValue(key, out var value) || string.IsNullOrEmpty(value)) return new int[0];
+        return value.Split(',').Select(s => int.Parse(s.Trim())).ToArray();
+    }
+}
+
+public partial class BattleData
+{
+    public string sMapName = "";
+
+    public string GetMapName() => sMapName;
+}
