@@ -43,6 +43,9 @@ namespace Richman11Accessibility
             uAchieve __instance,
             eJoyType state)
         {
+            // The Up/Down keys the hint names browse like the right stick's down/up.
+            if (state == eJoyType.Joy_ScrollTop) state = eJoyType.RIGHT_THUMB_DOWN;
+            else if (state == eJoyType.Joy_ScrollBottom) state = eJoyType.RIGHT_THUMB_UP;
             // Only the two right-stick directions are taken over. Every other input, and every
             // input on an empty list, goes to the game's own handler.
             if (state != eJoyType.RIGHT_THUMB_DOWN && state != eJoyType.RIGHT_THUMB_UP)
