@@ -3,9 +3,9 @@
 // patches, the sound manager that plays the game's own clips (SoundManager, ResType.eSoundType),
 // and the minigame text tables. The minigames' own play (spawning, falling, scoring, timing) is not
 // rebuilt: their state is plain fields the host and tests set, and the host calls their methods
-// (UpdateGame each frame, AddUnit, GetUnit, IsEnd...). Only the game's hand-on of input is kept:
-// MiniGameMgr passes touches to the running minigame, MiniGame1 moves the player and calls GodMove,
-// MiniGame3 changes lane, MiniGame4 throws the current doll.
+// (UpdateGame each frame, MiniGame1.Drop/Collect/Explode, IsEnd...). Only the game's hand-on of
+// input is kept: MiniGameMgr passes touches to the running minigame, MiniGame1 moves the player and
+// calls GodMove, MiniGame3 changes lane, MiniGame4 throws the current doll.
 using System;
 using UnityEngine;
 
@@ -178,6 +178,18 @@ public partial class MiniGame1
         return bEnd;
     }
 
+    /// <summary>For the host and tests, the game's frame: an item of type falls in slot pos, and
+    /// its clip (171 coin or ingot, 173 mine) plays once AddUnit has returned.</summary>
+    public void Drop(int type, int pos) { AddUnit(type, pos); PlayClip(type == 2 ? 173 : 171); }
+
+    /// <summary>The game's frame: the player collects item j of type i, then its clip plays.</summary>
+    public void Collect(int i, int j) { GetUnit(i, j); PlayClip(i == 2 ? 173 : 171); }
+
+    /// <summary>The game's frame: mine j of type i explodes, then the bomb clip plays.</summary>
+    public void Explode(int i, int j) { BombUnit(i, j); PlayClip(173); }
+
+    private static void PlayClip(int soundId) => SoundManager.Instance.Play(ResType.eSoundType.SE, soundId, 0, false);
+
     /// <summary>Item type falls in pool slot pos.</summary>
     void AddUnit(int type, int pos)
     {
@@ -188,14 +200,12 @@ public partial class MiniGame1
     void GetUnit(int i, int j)
     {
         pUnit[i].pList[j].bUse = false;
-        SoundManager.Instance.Play(ResType.eSoundType.SE, i == 2 ? 173 : 171, 0, false);
     }
 
     /// <summary>Mine j of type i explodes.</summary>
     void BombUnit(int i, int j)
     {
         pUnit[i].pList[j].bUse = false;
-        SoundManager.Instance.Play(ResType.eSoundType.SE, 173, 0, false);
     }
 
     /// <summary>Item j of type i is removed.</summary>
