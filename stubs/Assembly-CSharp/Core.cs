@@ -156,7 +156,8 @@ public partial class DataManager
 public partial class BattleMgr
 {
     public static BattleBase Base;
-    public static MiniGameMgr MiniGame;
+    /// <summary>The minigame runner exists from the start, as in the game.</summary>
+    public static MiniGameMgr MiniGame = new MiniGameMgr();
     public static BattleData Data;
 
     // Names that mean one kind of square share a value (GameHandler, BattleMenuHandler, MapBrowseHandler,
@@ -210,7 +211,7 @@ public partial class BattleBaseInfo
 
 public partial class PlayerManager
 {
-    public static PlayerManager Instance;
+    public static PlayerManager Instance = new PlayerManager();
 }
 
 public partial class cRoomInfo { }

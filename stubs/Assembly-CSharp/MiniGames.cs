@@ -460,15 +460,6 @@ public partial class SoundManager
     }
 }
 
-/// <summary>The battle's minigame runner exists from the start, as in the game.</summary>
-public partial class BattleMgr
-{
-    static BattleMgr()
-    {
-        MiniGame = new MiniGameMgr();
-    }
-}
-
 /// <summary>The minigame texts.</summary>
 public partial class DataManager
 {

@@ -128,8 +128,6 @@ public partial class PlayerManager
     public static int RoomAI_UID = -2;
 
     public cRoomInfo RoomInfo = new cRoomInfo();
-
-    static PlayerManager() { Instance = new PlayerManager(); }
 }
 
 public partial class cRoomInfo
