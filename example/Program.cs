@@ -74,12 +74,14 @@ public static class Program
         return true;
     }
 
-    /// <summary>One frame: the keys are down, time moves on 1/60 s, coroutines and the mod run.</summary>
+    /// <summary>One frame: the keys are down, time moves on 1/60 s, coroutines step, the open screens'
+    /// Update runs (as Unity calls it), then the mod's OnUpdate.</summary>
     static void Frame(params KeyCode[] keys)
     {
         Input.SetKeys(keys);
         Time.Advance(1 / 60f);
         MelonCoroutines.Step();
+        foreach (var screen in GameEntry.UI.Opened) screen.Invoke("Update");
         mod.OnUpdate();
         Input.SetKeys();
     }
@@ -101,21 +103,19 @@ public static class Program
         (MemberInfo)type.GetField("Instance", All & ~BindingFlags.Instance) ?? type.GetField("instance", All & ~BindingFlags.Instance)
         ?? (MemberInfo)type.GetProperty("Instance", All & ~BindingFlags.Instance) ?? type.GetProperty("instance", All & ~BindingFlags.Instance);
 
-    /// <summary>TYPE's static Instance; made (and stored) when there is none yet, as the game would.</summary>
+    static readonly Dictionary<Type, BaseUIAction> unnamedScreens = new Dictionary<Type, BaseUIAction>();
+
+    /// <summary>TYPE's static Instance. A screen not made yet is made (the game makes a screen when it
+    /// first shows it; its constructor makes it the Instance); any other type must have one.</summary>
     static object Instance(Type type)
     {
         var member = StaticInstanceMember(type);
         var value = member == null ? null : Get(member, null);
         if (value is UnityEngine.Object uo ? uo != null : value != null) return value;
-        if (type.IsAbstract || type.GetConstructor(Type.EmptyTypes) == null) return null;
-        value = Activator.CreateInstance(type);
-        var now = member == null ? null : Get(member, null);
-        if (member != null && (now == null || now is UnityEngine.Object o && o == null) && type.IsAssignableFrom(MemberType(member)))
-        {
-            if (member is FieldInfo f) f.SetValue(null, value);
-            else if (member is PropertyInfo p && p.CanWrite) p.SetValue(null, value);
-        }
-        return value;
+        if (!typeof(BaseUIAction).IsAssignableFrom(type) || type.IsAbstract) throw new HostError(type.Name + " has no Instance");
+        if (member != null) return Activator.CreateInstance(type);
+        if (!unnamedScreens.TryGetValue(type, out var screen)) unnamedScreens[type] = screen = (BaseUIAction)Activator.CreateInstance(type);
+        return screen;
     }
 
     static BaseUIAction Screen(string name)
@@ -125,76 +125,142 @@ public static class Program
         return (BaseUIAction)Instance(type);
     }
 
+    /// <summary>call PATH.METHOD [ARGS]: PATH is a type (its static method, or its Instance's) or a
+    /// member path below it, as in set (uMain.pMenuList[0], BattleMgr.pStaff[1]).</summary>
     static void Call(string target, List<string> args)
     {
-        int dot = target.LastIndexOf('.');
-        if (dot < 0) throw new HostError("call needs TYPE.METHOD: " + target);
-        var type = FindType(target.Substring(0, dot));
-        string name = target.Substring(dot + 1);
+        var (type, rest) = TypeAndRest(target);
+        string name = rest[rest.Length - 1];
+        object self = null;
+        if (rest.Length > 1)
+        {
+            self = Walk(type, rest.Take(rest.Length - 1)) ?? throw new HostError(target.Substring(0, target.LastIndexOf('.')) + " is null");
+            type = self.GetType();
+        }
         var method = type.GetMethods(All).FirstOrDefault(m => m.Name == name && !m.ContainsGenericParameters
             && args.Count <= m.GetParameters().Length && args.Count >= m.GetParameters().Count(p => !p.IsOptional))
             ?? throw new HostError($"no method {target} taking {args.Count} argument(s)");
         var ps = method.GetParameters();
         var values = ps.Select((p, i) => i < args.Count ? Value(args[i], p.ParameterType) : p.DefaultValue).ToArray();
-        object self = method.IsStatic ? null : Instance(type) ?? throw new HostError(type.Name + " has no Instance");
-        var result = method.Invoke(self, values);
+        if (!method.IsStatic && self == null) self = Instance(type);
+        var result = method.Invoke(method.IsStatic ? null : self, values);
         if (method.ReturnType != typeof(void)) Console.WriteLine("= " + Show(result));
     }
 
     static string Show(object v) => v == null ? "null" : v is string s ? "\"" + s + "\"" : v is IEnumerable e
         ? "[" + string.Join(", ", e.Cast<object>().Select(Show)) + "]" : Convert.ToString(v, CultureInfo.InvariantCulture);
 
-    /// <summary>set TYPE.FIELD[.FIELD...] VALUE; a part may carry an index, as in pStaff[0].</summary>
-    static void Set(string path, string raw)
+    /// <summary>"TYPE.MEMBER...": the type is the longest leading run of parts that names one.</summary>
+    static (Type type, string[] rest) TypeAndRest(string path)
     {
         var parts = path.Split('.');
-        // The type name is the longest leading run of parts that names a type.
         for (int n = parts.Length - 1; n >= 1; n--)
         {
-            var tname = string.Join(".", parts.Take(n));
             Type type;
-            try { type = FindType(tname); } catch (HostError) { continue; }
-            var first = Member(type, parts[n].Split('[')[0]);
-            bool isStatic = first is FieldInfo f ? f.IsStatic : ((PropertyInfo)first).GetGetMethod(true)?.IsStatic == true;
-            object self = isStatic ? null : Instance(type) ?? throw new HostError(type.Name + " has no Instance");
-            Assign(self, type, parts, n, raw);
-            return;
+            try { type = FindType(string.Join(".", parts.Take(n))); } catch (HostError) { continue; }
+            return (type, parts.Skip(n).ToArray());
         }
         throw new HostError("unknown type in " + path);
     }
 
-    static object Assign(object target, Type type, string[] parts, int i, string raw)
+    /// <summary>One step of a member path: a member name, or an index (a list's or a dictionary's key).</summary>
+    class Step { public string Name; public string Index; }
+
+    /// <summary>"pSetting[2][1]" gives the member pSetting, then the indexes 2 and 1.</summary>
+    static IEnumerable<Step> Steps(IEnumerable<string> parts)
     {
-        type ??= target.GetType();
-        string part = parts[i];
-        int? index = null;
-        int br = part.IndexOf('[');
-        if (br >= 0) { index = int.Parse(part.Substring(br + 1).TrimEnd(']')); part = part.Substring(0, br); }
-        var member = Member(type, part);
-        bool last = i == parts.Length - 1;
-        object value;
-        if (index == null)
+        foreach (var part in parts)
         {
-            value = last ? Value(raw, MemberType(member))
-                : Assign(Get(member, target) ?? throw new HostError(part + " is null"), null, parts, i + 1, raw);
+            var pieces = part.Split('[');
+            if (pieces[0].Length > 0) yield return new Step { Name = pieces[0] };
+            foreach (var index in pieces.Skip(1)) yield return new Step { Index = index.TrimEnd(']') };
         }
+    }
+
+    /// <summary>The type a step holds below a container of type container.</summary>
+    static Type StepType(Type container, Step step)
+    {
+        if (step.Name != null) return MemberType(Member(container, step.Name));
+        if (container.IsArray) return container.GetElementType();
+        var generic = container.GetInterfaces().Concat(new[] { container })
+            .FirstOrDefault(i => i.IsGenericType && (i.GetGenericTypeDefinition() == typeof(IDictionary<,>) || i.GetGenericTypeDefinition() == typeof(IList<>)));
+        return generic?.GetGenericArguments().Last() ?? typeof(object);
+    }
+
+    static object Read(object container, Type type, Step step, string what)
+    {
+        if (step.Name != null) return Get(Member(type, step.Name), container);
+        if (container is IList list)
+        {
+            int i = int.Parse(step.Index, CultureInfo.InvariantCulture);
+            if (i < 0 || i >= list.Count) throw new HostError($"{what}[{i}] is out of range (count {list.Count})");
+            return list[i];
+        }
+        if (container is IDictionary dict)
+        {
+            var key = Value(step.Index, type.GetGenericArguments().FirstOrDefault() ?? typeof(object));
+            return dict.Contains(key) ? dict[key] : throw new HostError($"{what}[{step.Index}] does not exist");
+        }
+        throw new HostError(what + " is not a list");
+    }
+
+    static void Write(object container, Type type, Step step, object value)
+    {
+        if (step.Name != null)
+        {
+            var member = Member(type, step.Name);
+            if (member is FieldInfo f) f.SetValue(container, value);
+            else if (((PropertyInfo)member).CanWrite) ((PropertyInfo)member).SetValue(container, value);
+            else throw new HostError(step.Name + " cannot be set");
+        }
+        else if (container is IList list) list[int.Parse(step.Index, CultureInfo.InvariantCulture)] = value;
+        else ((IDictionary)container)[Value(step.Index, type.GetGenericArguments().First())] = value;
+    }
+
+    /// <summary>The value at a member path below TYPE (its static members, else its Instance's).</summary>
+    static object Walk(Type type, IEnumerable<string> parts)
+    {
+        var steps = Steps(parts).ToList();
+        object value = IsStatic(type, steps[0]) ? null : Instance(type);
+        string what = type.Name;
+        foreach (var step in steps)
+        {
+            if (value == null && what != type.Name) throw new HostError(what + " is null");
+            value = Read(value, value?.GetType() ?? type, step, what);
+            what += step.Name != null ? "." + step.Name : "[" + step.Index + "]";
+        }
+        return value;
+    }
+
+    static bool IsStatic(Type type, Step first)
+    {
+        var member = Member(type, first.Name);
+        return member is FieldInfo f ? f.IsStatic : ((PropertyInfo)member).GetGetMethod(true)?.IsStatic == true;
+    }
+
+    /// <summary>set TYPE.FIELD[.FIELD...] VALUE; a part may carry indexes, as in pStaff[0] or pSetting[2][1].</summary>
+    static void Set(string path, string raw)
+    {
+        var (type, rest) = TypeAndRest(path);
+        var steps = Steps(rest).ToList();
+        Put(IsStatic(type, steps[0]) ? null : Instance(type), type, steps, 0, raw, type.Name);
+    }
+
+    /// <summary>Sets steps[k..] below container to raw. Each value on the way is written back, so a
+    /// struct changed in its box is stored again.</summary>
+    static void Put(object container, Type type, List<Step> steps, int k, string raw, string what)
+    {
+        var step = steps[k];
+        string here = what + (step.Name != null ? "." + step.Name : "[" + step.Index + "]");
+        object value;
+        if (k == steps.Count - 1) value = Value(raw, StepType(type, step));
         else
         {
-            var list = Get(member, target) as IList ?? throw new HostError(part + " is not a list or is null");
-            if (index < 0 || index >= list.Count) throw new HostError($"{part}[{index}] is out of range (count {list.Count})");
-            var elemType = list.GetType().IsArray ? list.GetType().GetElementType()
-                : list.GetType().GetGenericArguments().FirstOrDefault() ?? typeof(object);
-            list[index.Value] = last ? Value(raw, elemType)
-                : Assign(list[index.Value] ?? throw new HostError($"{part}[{index}] is null"), null, parts, i + 1, raw);
-            return target;
+            value = Read(container, type, step, what) ?? throw new HostError(here + " is null");
+            Put(value, value.GetType(), steps, k + 1, raw, here);
+            if (!value.GetType().IsValueType) return;
         }
-        // A struct on the way is changed in its box, then written back.
-        if (last || MemberType(member).IsValueType)
-        {
-            if (member is FieldInfo f) f.SetValue(target, value);
-            else ((PropertyInfo)member).SetValue(target, value);
-        }
-        return target;
+        Write(container, type, step, value);
     }
 
     static MemberInfo Member(Type type, string name) => type.GetField(name, All) ?? (MemberInfo)type.GetProperty(name, All)
@@ -204,8 +270,10 @@ public static class Program
     static Type MemberType(MemberInfo m) => m is FieldInfo f ? f.FieldType : ((PropertyInfo)m).PropertyType;
 
     /// <summary>An argument as the given type: a number, true/false, an enum name (Type.Value or the bare
-    /// name for an enum parameter), null, text, a list ("a|b|c") or a labelled UI object (Labelled).
-    /// For object, the kind is guessed from the text.</summary>
+    /// name for an enum parameter), null, text, a list ("a|b|c", an array or a List), a labelled UI object
+    /// (Labelled), or a game object: one reached by a path (BattleMgr.pStaff[0]) or one built from its
+    /// fields ("iTargetStaff=2,iNoEff=1"; "info.iNowDay=14" sets a field below). For object, the kind is
+    /// guessed from the text.</summary>
     static object Value(string raw, Type type)
     {
         type = Nullable.GetUnderlyingType(type) ?? type;
@@ -221,20 +289,55 @@ public static class Program
             var e = EnumValue(raw, null);
             return e ?? raw;
         }
-        if (type.IsArray)
+        var element = type.IsArray ? type.GetElementType()
+            : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
+        if (element != null)
         {
             // A list: the parts between '|', each of the element type.
             var items = raw.Length == 0 ? new string[0] : raw.Split('|');
-            var array = Array.CreateInstance(type.GetElementType(), items.Length);
-            for (int k = 0; k < items.Length; k++) array.SetValue(Value(items[k], type.GetElementType()), k);
-            return array;
+            var array = Array.CreateInstance(element, items.Length);
+            for (int k = 0; k < items.Length; k++) array.SetValue(Value(items[k], element), k);
+            return type.IsArray ? array : Activator.CreateInstance(type, array);
         }
-        if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
-            return Labelled(raw, type);
         if (type.IsEnum) return EnumValue(raw, type) ?? throw new HostError($"not a {type.Name}: {raw}");
         if (type == typeof(bool)) return bool.TryParse(raw, out var v) ? v : throw new HostError("not true/false: " + raw);
-        try { return Convert.ChangeType(raw, type, inv); }
-        catch (Exception) { throw new HostError($"not a {type.Name}: {raw}"); }
+        if (type.IsPrimitive || type == typeof(decimal))
+        {
+            try { return Convert.ChangeType(raw, type, inv); }
+            catch (Exception) { throw new HostError($"not a {type.Name}: {raw}"); }
+        }
+        if (Reached(raw, type, out var found)) return found;
+        if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
+            return Labelled(raw, type);
+        if (raw.Contains('=') && (type.IsValueType || type.GetConstructor(Type.EmptyTypes) != null))
+        {
+            object made = Activator.CreateInstance(type);
+            foreach (var pair in raw.Split(','))
+            {
+                int eq = pair.IndexOf('=');
+                if (eq <= 0) throw new HostError($"not FIELD=VALUE: {pair}");
+                Put(made, type, Steps(pair.Substring(0, eq).Trim().Split('.')).ToList(), 0, pair.Substring(eq + 1), type.Name);
+            }
+            return made;
+        }
+        throw new HostError($"not a {type.Name}: {raw}");
+    }
+
+    /// <summary>raw as a path to an existing object of the type (TYPE.MEMBER...).</summary>
+    static bool Reached(string raw, Type type, out object found)
+    {
+        found = null;
+        var parts = raw.Split('.');
+        for (int n = parts.Length - 1; n >= 1; n--)
+        {
+            Type t;
+            try { t = FindType(string.Join(".", parts.Take(n))); } catch (HostError) { continue; }
+            if (t.IsEnum) return false;
+            found = Walk(t, parts.Skip(n));
+            if (found != null && !type.IsInstanceOfType(found)) throw new HostError($"{raw} is not a {type.Name}");
+            return true;
+        }
+        return false;
     }
 
     /// <summary>A UI object made from text, as the game's prefabs would be: "LABEL" gives an object named LABEL
@@ -246,7 +349,8 @@ public static class Program
         string path = eq > 0 ? raw.Substring(0, eq) : "Text", label = eq > 0 ? raw.Substring(eq + 1) : raw;
         var go = new GameObject(label);
         if (type == typeof(UnityEngine.UI.Text) && eq < 0) return go.Attach(new UnityEngine.UI.Text { text = label });
-        var own = type == typeof(GameObject) ? null : go.Attach((Component)Activator.CreateInstance(type));
+        var own = type == typeof(GameObject) ? null : typeof(Transform).IsAssignableFrom(type) ? go.transform
+            : go.Attach((Component)Activator.CreateInstance(type));
         go.transform.Add(path).gameObject.Attach(new UnityEngine.UI.Text { text = label });
         return (object)own ?? go;
     }

@@ -58,12 +58,14 @@ namespace Richman11Accessibility.Tests
             if (!string.IsNullOrEmpty(text)) SpokenLines.Add(text);
         }
 
-        /// <summary>One frame with these keys down: time moves on, coroutines step, then OnUpdate.</summary>
+        /// <summary>One frame with these keys down: time moves on, coroutines step, the open screens'
+        /// Update runs, then OnUpdate.</summary>
         public void Frame(params KeyCode[] keys)
         {
             Input.SetKeys(keys);
             Time.Advance(1f / 60f);
             MelonCoroutines.Step();
+            foreach (var screen in GameEntry.UI.Opened) screen.Invoke("Update");
             Mod.OnUpdate();
             Input.SetKeys();
         }

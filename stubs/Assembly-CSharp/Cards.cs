@@ -151,7 +151,8 @@ public partial class uCardDis : BaseUIAction
 /// holds the indexes bought this visit; a bought card's button is no longer interactable.</summary>
 public partial class uStore : BaseUIAction
 {
-    public static uStore Instance;
+    /// <summary>The game keeps its shop screen from the start (debug keys open it without showing it first).</summary>
+    public static uStore Instance = new uStore();
 
     public int[][] cardlist = new int[0][];
     public List<int> pSelectCard = new List<int>();

@@ -65,6 +65,26 @@ public class BaseUIAction : MonoBehaviour
         GameEntry.UI.MarkClosed(this);
     }
 
+    /// <summary>For the host and tests: the text of the child at path (a child the screen holds).</summary>
+    public void SetText(string path, string value) => TextAt(AssetTransf, path).text = value;
+
+    /// <summary>For the host and tests: shows or hides the child at path (a child the screen holds).</summary>
+    public void SetShown(string path, bool shown) => Child(AssetTransf, path).gameObject.SetActive(shown);
+
+    internal static Transform Child(Transform root, string path) =>
+        root.Find(path) ?? throw new KeyNotFoundException($"{root.name} has no child {path}");
+
+    /// <summary>For the layouts the screens build: makes (or finds) the child at path below root with a Text.</summary>
+    internal static UnityEngine.UI.Text AddText(Transform root, string path)
+    {
+        var child = root.Add(path);
+        return child.GetComponent<UnityEngine.UI.Text>() ?? child.gameObject.AddComponent<UnityEngine.UI.Text>();
+    }
+
+    /// <summary>The Text of the child at path below root.</summary>
+    internal static UnityEngine.UI.Text TextAt(Transform root, string path) =>
+        Child(root, path).GetComponent<UnityEngine.UI.Text>() ?? throw new KeyNotFoundException($"{root.name}/{path} has no Text");
+
     /// <summary>Calls a screen method by name, whatever its visibility (the game's own call).</summary>
     public object Invoke(string method, params object[] args)
     {
@@ -85,6 +105,7 @@ public class UIManager
 
     public bool IsOpen(string name) => _open.Any(s => s.GetType().Name == name);
     public BaseUIAction Top => _open.LastOrDefault();
+    public BaseUIAction[] Opened => _open.ToArray();
 
     internal void MarkOpen(BaseUIAction screen) { _open.Remove(screen); _open.Add(screen); }
     internal void MarkClosed(BaseUIAction screen) => _open.Remove(screen);

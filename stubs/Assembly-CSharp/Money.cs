@@ -46,7 +46,8 @@ public partial class uMagic : BaseUIAction
 /// the amount typed (iNumber) and the mode (bQukuan 1 = withdraw, else deposit).</summary>
 public partial class uBank : BaseUIAction
 {
-    public static uBank Instance;
+    /// <summary>The game keeps its bank screen from the start (debug keys open it without showing it first).</summary>
+    public static uBank Instance = new uBank();
 
     public int iType;
     public BattleBaseInfo staffinfo;

@@ -154,7 +154,8 @@ public class sPopupInfo
 /// <summary>The menu popup. Open(layer, info) shows info; the confirm button runs its callback.</summary>
 public partial class uPopup : BaseUIAction
 {
-    public static uPopup Instance;
+    /// <summary>The game keeps its popup from the start (the room opens it through Instance).</summary>
+    public static uPopup Instance = new uPopup();
 
     public sPopupInfo pPopupInfo = new sPopupInfo();
 

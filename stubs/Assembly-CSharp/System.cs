@@ -27,16 +27,12 @@ public partial class uHealth : BaseUIAction
 {
     public static uHealth Instance;
 
-    protected void OnOpenInit() { }
-
-    /// <summary>For the host and tests: makes (or finds) the child at path with a Text holding value.</summary>
-    public void SetText(string path, string value) => TextAt(AssetTransf, path).text = value;
-
-    internal static Text TextAt(Transform root, string path)
+    public uHealth()
     {
-        var child = root.Add(path);
-        return child.GetComponent<Text>() ?? child.gameObject.AddComponent<Text>();
+        foreach (var path in new[] { "Title", "Text", "Tips" }) AddText(AssetTransf, path);
     }
+
+    protected void OnOpenInit() { }
 }
 
 /// <summary>The achievements list: iShowNum entries, one unit Transform each, in a scroll view.</summary>
@@ -57,10 +53,10 @@ public partial class uAchieve : BaseUIAction
     public void AddUnit(string title, string level, bool done, string complete)
     {
         var unit = AssetTransf.Add("Unit" + achieveUnit.Length);
-        uHealth.TextAt(unit, "Title").text = title;
-        uHealth.TextAt(unit, "Icon/blueDi/Text").text = level;
+        AddText(unit, "Title").text = title;
+        AddText(unit, "Icon/blueDi/Text").text = level;
         unit.Add("kuang/On").gameObject.SetActive(done);
-        uHealth.TextAt(unit, "complete").text = complete;
+        AddText(unit, "complete").text = complete;
         var units = new List<Transform>(achieveUnit) { unit };
         achieveUnit = units.ToArray();
         iShowNum = achieveUnit.Length;
