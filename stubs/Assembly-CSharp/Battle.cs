@@ -117,10 +117,12 @@ public partial class BattleMgr
     }
 
     /// <summary>For the host and tests: starts a battle of count players (groups 1..count) with an
-    /// empty board and the battle scene.</summary>
+    /// empty board, its rule data, its deity manager and the battle scene.</summary>
     public static BattleMgr StartBattle(int count)
     {
         Base = new BattleBase();
+        Data = new BattleData();
+        BattleNpcMgr.Instance = new BattleNpcMgr();
         var mgr = new BattleMgr();
         mgr.pStaff = new BattleBaseInfo[count];
         for (int i = 0; i < count; i++)
