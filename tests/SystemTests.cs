@@ -306,9 +306,9 @@ namespace Richman11Accessibility.Tests
             try
             {
                 load.pText = "小贴士：按F1重复提示";
-                for (int i = 0; i < 2; i++) { _fx.Frame(); load.Update(); }
+                _fx.Wait(0.05f); // the open screen's Update runs each frame
                 load.iShowStep = 40;
-                for (int i = 0; i < 310; i++) { _fx.Frame(); load.Update(); }
+                _fx.Wait(5.1f);
             }
             finally { load.Close(); }
             Assert.Equal(new[] { Loc.Get("loading.open"), "小贴士：按F1重复提示", Loc.Get("loading.progress", 40) }, _fx.Spoken);
