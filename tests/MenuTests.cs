@@ -60,9 +60,8 @@ namespace Richman11Accessibility.Tests
         private static bool _seenPatched;
         private static int _calls;
         private static bool _ran;
-        private static int _p;
 
-        private static void Seen(bool __runOriginal, int p) { _calls++; _ran = __runOriginal; _p = p; }
+        private static void Seen(bool __runOriginal) { _calls++; _ran = __runOriginal; }
 
         private static void WatchCheckTouchEvent()
         {
@@ -198,21 +197,11 @@ namespace Richman11Accessibility.Tests
         public void D6_GameSettingsSpeaksHintOptionAndValueChange()
         {
             Text("Boss_GetMapName:7", "领主岛");
-            var rounds = new GameObject("r0").transform;
-            TextAt(rounds, "name").text = "回合";
-            TextAt(rounds, "number").text = "30";
-            var money = new GameObject("r1").transform;
-            TextAt(money, "name").text = "起始资金";
-            foreach (var (name, on) in new[] { ("1万", false), ("2万", true) })
-            {
-                var t = money.Add(name);
-                t.gameObject.Attach(new Toggle { isOn = on });
-                TextAt(t, "Label").text = name;
-            }
+            var n = new uNormalCreate();
+            n.AddRow("回合", new[] { "30" });
+            n.AddRow("起始资金", new[] { "1万", "2万" });
             WithRoom(new cRoomInfo { iBattleType = 2, iOnlineID = 7 }, () =>
             {
-                var n = Screen<uNormalCreate>();
-                n.pInfo = new[] { rounds, money };
                 _fx.Clear();
                 n.Open();
                 try
@@ -260,23 +249,19 @@ namespace Richman11Accessibility.Tests
         [Fact]
         public void D9_RoleSelectSpeaksHighlightedRoleAndTakesInputForCurrentPlayer()
         {
-            WatchCheckTouchEvent();
             int oldP = GameManager.Instance.iNowP;
             GameManager.Instance.iNowP = 2;
-            var r = Screen<uRole>();
-            r.nowp = new[] { 1, 2 };
-            r.mousein = new[] { 0, 1 };
-            r.pUnit = new[] { new GameObject("u0").transform, new GameObject("u1").transform };
-            TextAt(r.pUnit[0], "name/Text").text = "阿土伯";
-            TextAt(r.pUnit[1], "name/Text").text = "孙小美";
-            r.canSelect = new[] { true, false };
+            var r = new uRole { nowp = new[] { 1, 2 }, mousein = new[] { 0, 0 } };
+            r.AddUnit("阿土伯");
+            r.AddUnit("孙小美");
+            r.canSelect[1] = false;
             _fx.Clear();
             r.Open();
             try
             {
+                _fx.Frame(KeyCode.RightArrow); // moves player 2's highlight, not player 0's
                 r.SetRoleData();
-                _fx.Frame(KeyCode.LeftArrow);
-                Assert.Equal(2, _p);
+                Assert.Equal(new[] { 0, 1 }, r.mousein);
                 Assert.Equal(new[] { Loc.Get("role_hint"), "孙小美" + Loc.Get("role_unavailable") }, _fx.Spoken);
             }
             finally { r.Close(); GameManager.Instance.iNowP = oldP; }
@@ -286,9 +271,8 @@ namespace Richman11Accessibility.Tests
         public void D10_LobbySpeaksHintAndRoom()
         {
             Text("Online_GetMapName:3", "上海");
-            var l = Screen<uInternet>();
-            l.pRoomList = new[] { new List<cRoomInfo> { new cRoomInfo { iOnlineID = 3, nowNum = 2, maxNum = 4, bPassword = true } } };
-            l.iSelectMode = 0; l.iSelect = 0;
+            var l = new uInternet();
+            l.pRoomList[0].Add(new cRoomInfo { iOnlineID = 3, nowNum = 2, maxNum = 4, bPassword = true });
             _fx.Clear();
             l.Open();
             try

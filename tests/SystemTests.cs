@@ -404,20 +404,15 @@ namespace Richman11Accessibility.Tests
         {
             var cfg = new uConfig();
             string[] names = { "音乐", "音效", "语音", "语言", "画质", "速度", "视角", "自动药剂", "自动识破" };
-            cfg.unitlist = names.Select((n, i) =>
-            {
-                var unit = cfg.AssetTransf.Add("Unit" + i);
-                unit.Add("Text").gameObject.AddComponent<Text>().text = n;
-                return unit;
-            }).ToArray();
-            cfg.VolumeSlider = new[] { new Slider { value = 0.75f }, new Slider { value = 0.8f }, new Slider { value = 0.9f } };
-            var zh = cfg.unitlist[3].Add("Options/zh");
-            zh.gameObject.AddComponent<Text>().text = "中文";
-            zh.gameObject.SetActive(false);
-            cfg.unitlist[3].Add("Options/en").gameObject.AddComponent<Text>().text = "English";
-            cfg.unitlist[7].Add("tog_open").gameObject.AddComponent<Toggle>().isOn = true;
-            cfg.unitlist[7].Add("tog_open/Text").gameObject.AddComponent<Text>().text = "开";
-            cfg.unitlist[7].Add("tog_close/Text").gameObject.AddComponent<Text>().text = "关";
+            for (int i = 0; i < names.Length; i++) cfg.SetText($"Unit{i}/Text", names[i]);
+            cfg.VolumeSlider[0].value = 0.75f;
+            cfg.SetText("Unit3/Options/Opt0", "中文");
+            cfg.SetText("Unit3/Options/Opt1", "English");
+            cfg.SetShown("Unit3/Options/Opt0", false);
+            cfg.SetShown("Unit3/Options/Opt1", true);
+            cfg.SetText("Unit7/tog_open/Text", "开");
+            cfg.SetText("Unit8/tog_close/Text", "关");
+            cfg.SetSwitch(8, false);
 
             _fx.Clear();
             cfg.Open();
@@ -426,15 +421,12 @@ namespace Richman11Accessibility.Tests
                 cfg.iSelect = 0;
                 cfg.SetSelect();
                 cfg.SetBaseText(); // same text: not repeated
-                cfg.iSelect = 3;
-                cfg.SetSelect();
-                cfg.iSelect = 7;
-                cfg.SetSelect();
+                foreach (int i in new[] { 3, 7, 8 }) { cfg.iSelect = i; cfg.SetSelect(); }
                 cfg.ChangeMusic(0.5f);
             }
             finally { cfg.Close(); }
             cfg.ChangeMusic(0.6f); // closed: silent
-            Assert.Equal(new[] { Loc.Get("config_hint"), "音乐：75%", "语言：English", "自动药剂：开", "音乐：50%" }, _fx.Spoken);
+            Assert.Equal(new[] { Loc.Get("config_hint"), "音乐：75%", "语言：English", "自动药剂：开", "自动识破：关", "音乐：50%" }, _fx.Spoken);
         }
 
         [Fact]

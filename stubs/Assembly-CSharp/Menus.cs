@@ -2,7 +2,10 @@
 // map select, game settings, online mode, local/online chooser, role select, room lobby, room-code
 // entry, settings) and the room, text and player members they read. State is plain public fields the
 // host and tests set; the game calls the methods (SetSelect, SetInfoData, ...) after changing it.
-// The screens' own reactions to keys (moving a cursor, changing a value) are not rebuilt.
+// Screens hold the children the mod reads: uConfig builds its nine units, and uNormalCreate.AddRow and
+// uRole.AddUnit add a row. The screens' own reactions to keys (moving a cursor) are not rebuilt, but
+// for what the mod reads back from a key: Left/Right change uNormalCreate's selected value and move
+// the uRole highlight of the player the input is for.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
@@ -113,11 +116,45 @@ public partial class uNormalCreate : BaseUIAction
     public static uNormalCreate Instance;
 
     public int iSelect;
-    public Transform[] pInfo;
+    public Transform[] pInfo = new Transform[0];
 
     public void OnOpenInit() { }
     public void SetSelect() { }
-    public void CheckTouchEvent(eTouchType type, eJoyType state, int p, float value1 = 0f, float value2 = 0f) { }
+
+    /// <summary>Left/Right change the selected row's value: its number by one, else which of its
+    /// toggles is on (the one before or after, within the row).</summary>
+    public void CheckTouchEvent(eTouchType type, eJoyType state, int p, float value1 = 0f, float value2 = 0f)
+    {
+        if (state != eJoyType.LEFT && state != eJoyType.RIGHT || iSelect < 0 || iSelect >= pInfo.Length) return;
+        int step = state == eJoyType.RIGHT ? 1 : -1;
+        var number = pInfo[iSelect].Find("number")?.GetComponent<Text>();
+        if (number != null)
+        {
+            number.text = (int.Parse(number.text) + step).ToString();
+            return;
+        }
+        var toggles = pInfo[iSelect].GetComponentsInChildren<Toggle>();
+        int on = System.Array.FindIndex(toggles, t => t.isOn);
+        if (on < 0) return;
+        toggles[on].isOn = false;
+        toggles[Mathf.Clamp(on + step, 0, toggles.Length - 1)].isOn = true;
+    }
+
+    /// <summary>For the host and tests: adds a row showing name (child name). One value shows in its
+    /// number text; more are a group of toggles (each with a Label), the first on.</summary>
+    public void AddRow(string name, string[] values)
+    {
+        var row = AssetTransf.Add("Info" + pInfo.Length);
+        AddText(row, "name").text = name;
+        if (values.Length == 1) AddText(row, "number").text = values[0];
+        else
+            for (int i = 0; i < values.Length; i++)
+            {
+                row.Add("Toggle" + i).gameObject.AddComponent<Toggle>().isOn = i == 0;
+                AddText(row, "Toggle" + i + "/Label").text = values[i];
+            }
+        pInfo = new List<Transform>(pInfo) { row }.ToArray();
+    }
 }
 
 /// <summary>The online-mode page.</summary>
@@ -160,30 +197,47 @@ public partial class uNetSingle : BaseUIAction
     public void OnClickMenu(int type) { }
 }
 
-/// <summary>The role-select page: nowp lists the players, mousein each one's highlighted role.</summary>
+/// <summary>The role-select page: nowp lists the players, mousein each one's highlighted role;
+/// canSelect[i] is false once role i is taken.</summary>
 public partial class uRole : BaseUIAction
 {
     public static uRole Instance;
 
-    public int[] nowp;
-    public int[] mousein;
-    public Transform[] pUnit;
-    public bool[] canSelect;
+    public int[] nowp = new int[0];
+    public int[] mousein = new int[0];
+    public Transform[] pUnit = new Transform[0];
+    public bool[] canSelect = new bool[0];
 
-    /// <summary>p is the player the input is for.</summary>
-    public void CheckTouchEvent(eTouchType type, eJoyType state, int p, float value1 = 0f, float value2 = 0f) { }
+    /// <summary>p is the player the input is for: Left/Right move that player's highlight one role,
+    /// within the roles.</summary>
+    public void CheckTouchEvent(eTouchType type, eJoyType state, int p, float value1 = 0f, float value2 = 0f)
+    {
+        int pos = System.Array.IndexOf(nowp, p);
+        if (pos < 0 || state != eJoyType.LEFT && state != eJoyType.RIGHT) return;
+        mousein[pos] = Mathf.Clamp(mousein[pos] + (state == eJoyType.RIGHT ? 1 : -1), 0, pUnit.Length - 1);
+    }
+
     public void OnOpenInit() { }
     public void SetRoleData() { }
+
+    /// <summary>For the host and tests: adds a role card showing name (child name/Text), free to pick.</summary>
+    public void AddUnit(string name)
+    {
+        var unit = AssetTransf.Add("Unit" + pUnit.Length);
+        AddText(unit, "name/Text").text = name;
+        pUnit = new List<Transform>(pUnit) { unit }.ToArray();
+        canSelect = new List<bool>(canSelect) { true }.ToArray();
+    }
 }
 
-/// <summary>The online room lobby: one room list per mode.</summary>
+/// <summary>The online room lobby: one room list per mode (0 normal maps, 1 boss maps).</summary>
 public partial class uInternet : BaseUIAction
 {
     public static uInternet Instance;
 
     public int iSelect;
     public int iSelectMode;
-    public List<cRoomInfo>[] pRoomList;
+    public List<cRoomInfo>[] pRoomList = { new List<cRoomInfo>(), new List<cRoomInfo>() };
 
     public void OnOpenInit() { }
     public void SetSelect() { }
@@ -235,14 +289,35 @@ public partial class uCode : BaseUIAction
     public void OnClickConfirm() { }
 }
 
-/// <summary>The settings page: units 0-2 are volume sliders, 3-6 option lists, 7-8 on/off toggles.</summary>
+/// <summary>The settings page: units 0-2 are volume sliders, 3-6 option lists, 7-8 on/off toggles.
+/// Each unit (Unit0..Unit8) shows its name in Text; a slider unit holds its Slider, an option list
+/// three option texts under Options (the chosen one shown, at first Opt0), an on/off unit the
+/// toggles tog_open (on at first) and tog_close, each with a Text.</summary>
 public partial class uConfig : BaseUIAction
 {
     public static uConfig Instance;
 
     public int iSelect;
-    public Transform[] unitlist;
-    public Slider[] VolumeSlider;
+    public Transform[] unitlist = new Transform[9];
+    public Slider[] VolumeSlider = new Slider[3];
+
+    public uConfig()
+    {
+        for (int i = 0; i < unitlist.Length; i++)
+        {
+            var unit = unitlist[i] = AssetTransf.Add("Unit" + i);
+            AddText(unit, "Text");
+            if (i < 3) VolumeSlider[i] = unit.Add("Slider").gameObject.AddComponent<Slider>();
+            else if (i < 7)
+                for (int k = 0; k < 3; k++) AddText(unit, "Options/Opt" + k).gameObject.SetActive(k == 0);
+            else
+                foreach (var name in new[] { "tog_open", "tog_close" })
+                {
+                    unit.Add(name).gameObject.AddComponent<Toggle>().isOn = name == "tog_open";
+                    AddText(unit, name + "/Text");
+                }
+        }
+    }
 
     public void OnOpenInit() { }
     public void SetSelect() { }
@@ -258,5 +333,13 @@ public partial class uConfig : BaseUIAction
     {
         if (VolumeSlider != null && index < VolumeSlider.Length && VolumeSlider[index] != null)
             VolumeSlider[index].value = value;
+    }
+
+    /// <summary>For the host and tests: on/off unit 7 or 8 is switched on (tog_open on) or off
+    /// (tog_close on).</summary>
+    public void SetSwitch(int unit, bool on)
+    {
+        Child(unitlist[unit], "tog_open").GetComponent<Toggle>().isOn = on;
+        Child(unitlist[unit], "tog_close").GetComponent<Toggle>().isOn = !on;
     }
 }
