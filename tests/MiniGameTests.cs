@@ -138,13 +138,14 @@ namespace Richman11Accessibility.Tests
             m2.iSelect = -1;
             Mgr.Open(2, 0);
             Clear();
-            // The game moves the cursor; the next touch speaks it (1-based).
-            m2.iSelect = 3;
+            // Right selects the first cell and moves on, Left moves back (spoken 1-based).
+            _fx.Frame(KeyCode.RightArrow);
+            _fx.Frame(KeyCode.RightArrow);
             _fx.Frame(KeyCode.LeftArrow);
-            Assert.Equal(new[] { Loc.Get("minigame2.cursor", 4) }, _fx.Spoken);
-            // Enter confirms the cursor (act 3) and speaks it once, even unmoved.
+            // Enter confirms the cursor (act 3) and speaks it once more, even unmoved.
             _fx.Frame(KeyCode.Return);
-            Assert.Equal(new[] { Loc.Get("minigame2.cursor", 4), Loc.Get("minigame2.cursor", 4) }, _fx.Spoken);
+            var cells = new[] { 1, 2, 1, 1 }.Select(n => Loc.Get("minigame2.cursor", n));
+            Assert.Equal(cells, _fx.Spoken);
             Assert.Equal(3, m2.iBombAct);
             typeof(MiniGame2).GetMethod("ChangeBombAct", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
                 .Invoke(m2, new object[] { 4 });

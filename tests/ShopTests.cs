@@ -527,36 +527,16 @@ namespace Richman11Accessibility.Tests
             {
                 _fx.Clear();
                 ui.Open();
-                ui.iSelect = 0;
-                _fx.Frame(KeyCode.DownArrow);
-                _fx.Frame(KeyCode.DownArrow); // the row did not move: silent
+                // Down past the last row, then Up past the top: silent at either end.
+                foreach (var key in new[] { KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.UpArrow, KeyCode.UpArrow, KeyCode.UpArrow })
+                    _fx.Frame(key);
+                string beta = Loc.Get("stock_info", "Beta", Pct(500), Loc.Get("stock_limit_up"), 20);
                 Assert.Equal(new[]
                 {
-                    Loc.Get("stock_hint"), Loc.Get("stock_info", "Alpha", Pct(1234), Pct(250) + "%", 0),
+                    Loc.Get("stock_hint"), beta, Loc.Get("stock_info", "Gamma", Pct(300), Loc.Get("stock_limit_down"), 0),
+                    beta, Loc.Get("stock_info", "Alpha", Pct(1234), Pct(250) + "%", 0),
                 }, _fx.Spoken);
                 Assert.Equal(Loc.Get("stock_hint"), Tolk.LastHint);
-            }
-            finally { End(ui); }
-        }
-
-        [Fact]
-        public void StockLimitUpAndDownAreWords()
-        {
-            StockBattle();
-            var ui = new uStock();
-            try
-            {
-                ui.Open();
-                _fx.Clear();
-                ui.iSelect = 1;
-                _fx.Frame(KeyCode.DownArrow);
-                ui.iSelect = 2;
-                _fx.Frame(KeyCode.DownArrow);
-                Assert.Equal(new[]
-                {
-                    Loc.Get("stock_info", "Beta", Pct(500), Loc.Get("stock_limit_up"), 20),
-                    Loc.Get("stock_info", "Gamma", Pct(300), Loc.Get("stock_limit_down"), 0),
-                }, _fx.Spoken);
             }
             finally { End(ui); }
         }

@@ -5,7 +5,8 @@
 // rebuilt: their state is plain fields the host and tests set, and the host calls their methods
 // (UpdateGame each frame, MiniGame1.Drop/Collect/Explode, IsEnd...). Only the game's hand-on of
 // input is kept: MiniGameMgr passes touches to the running minigame, MiniGame1 moves the player and
-// calls GodMove, MiniGame3 changes lane, MiniGame4 throws the current doll.
+// calls GodMove, MiniGame2 moves and confirms its cursor, MiniGame3 changes lane, MiniGame4 throws
+// the current doll.
 using System;
 using UnityEngine;
 
@@ -245,13 +246,18 @@ public partial class MiniGame2
 
     /// <summary>The selected cell, -1 for none.</summary>
     public int iSelect = -1;
+    /// <summary>The number of cells.</summary>
+    public int iCount = 5;
     /// <summary>The last act ChangeBombAct played (3 cursor confirm, 4 bomb).</summary>
     public int iBombAct;
 
-    /// <summary>Enter or Space confirms the cursor (act 3).</summary>
+    /// <summary>Left and right move the cursor one cell (right from none selects the first);
+    /// Enter or Space confirms it (act 3).</summary>
     public void CheckTouch(eTouchType type, eJoyType state)
     {
-        if (type == eTouchType.CLICK && (state == eJoyType.Enter || state == eJoyType.Space) && iSelect >= 0)
+        if (state == eJoyType.Left && iSelect > 0) iSelect--;
+        else if (state == eJoyType.Right && iSelect < iCount - 1) iSelect++;
+        else if (type == eTouchType.CLICK && (state == eJoyType.Enter || state == eJoyType.Space) && iSelect >= 0)
             ChangeBombAct(3);
     }
 

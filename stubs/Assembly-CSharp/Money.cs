@@ -5,6 +5,7 @@
 // plus the NPC and map texts of DataManager.
 // Screens' own reactions to keys are not rebuilt: the host and the tests set the fields and call
 // the methods (SetSelect, SetMoney, OnClickConfirm, ...), which do the plain version of what the game does.
+// Only the stock list moves its highlight on Up/Down, as the mod reads it back after the key.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -125,8 +126,14 @@ public partial class uStock : BaseUIAction
         iSelect = 0;
     }
 
-    /// <summary>The list's own reaction to keys (moving iSelect) is not rebuilt.</summary>
-    public void CheckTouchEvent(eTouchType type, eJoyType state, int p, float value1, float value2) { }
+    /// <summary>Up and Down move the highlight one row, staying at the first and the last row
+    /// (the list's other reactions to keys are not rebuilt).</summary>
+    public void CheckTouchEvent(eTouchType type, eJoyType state, int p, float value1, float value2)
+    {
+        int count = BattleMgr.Instance?.pStockList?.Length ?? 0;
+        if (state == eJoyType.DpadUp && iSelect > 0) iSelect--;
+        else if (state == eJoyType.DpadDown && iSelect < count - 1) iSelect++;
+    }
 }
 
 /// <summary>The stock trade page for stock iSelectStock: iBuy 0 buy / 1 sell, bBuyEnable[iBuy]
