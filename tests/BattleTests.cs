@@ -466,12 +466,11 @@ namespace Richman11Accessibility.Tests
             var boss = new uMessageBoss();
             try
             {
-                Txt(boss.AssetTransf, "Di/Title/name", "King");
-                Txt(boss.AssetTransf, "Di/Title/Text", "Lord of coins");
-                var s1 = boss.AssetTransf.Add("Skill1"); Txt(s1, "title", "Tax");
-                var s2 = boss.AssetTransf.Add("Skill2"); Txt(s2, "title", "Hidden");
-                s2.gameObject.SetActive(false);
-                boss.skillunit = new[] { s1, s2 };
+                boss.SetText("Di/Title/name", "King");
+                boss.SetText("Di/Title/Text", "Lord of coins");
+                boss.AddUnit("Tax");
+                boss.AddUnit("Hidden");
+                boss.SetShown("Skill1", false);
                 _fx.Clear();
                 boss.Open();
                 Assert.Equal(new[] { Loc.Get("message_boss_hint", "King", "Lord of coins", Loc.Get("message_boss_skill") + "Tax。") }, _fx.Spoken);
@@ -483,17 +482,12 @@ namespace Richman11Accessibility.Tests
         public void E16_AssetsPanelSpeaksFirstRowAndBrowsesWithKeys()
         {
             Battle(1);
-            var assets = new uMessageAssets { iShowNum = 2 };
+            var assets = new uMessageAssets();
             try
             {
-                Txt(assets.AssetTransf, "Di/Title/place", "Assets");
-                assets.pDataList = new[] { "Elm,Hotel,3", "Oak,Shop,1" }.Select((row, i) =>
-                {
-                    var t = assets.AssetTransf.Add("Row" + i);
-                    var v = row.Split(',');
-                    Txt(t, "name", v[0]); Txt(t, "build", v[1]); Txt(t, "number", v[2]);
-                    return t;
-                }).ToArray();
+                assets.SetText("Di/Title/place", "Assets");
+                assets.AddUnit("Elm", "Hotel", "3");
+                assets.AddUnit("Oak", "Shop", "1");
                 _fx.Clear();
                 assets.Open();
                 _fx.Frame(KeyCode.RightArrow);
@@ -512,7 +506,7 @@ namespace Richman11Accessibility.Tests
             try
             {
                 foreach (var f in new[] { "model", "gift", "cash", "deposit", "price", "condition" })
-                    Txt(map.AssetTransf, "Message/" + f, f.ToUpper());
+                    map.SetText("Message/" + f, f.ToUpper());
                 _fx.Clear();
                 map.Open();
                 map.Close();
@@ -531,22 +525,16 @@ namespace Richman11Accessibility.Tests
         public void E18_TutorialStepsSpeakByInfoType()
         {
             var mgr = Battle(1);
-            var guide = new uGuide { pNowStep = new BaseGuideStep() };
+            var guide = new uGuide();
             try
             {
                 mgr.iBattleModelType = 2;
-                var tex = new GameObject("tex").AddComponent<Text>();
-                tex.text = "Welcome";
-                guide.texInfo = tex.transform;
+                guide.SetText("texInfo", "Welcome");
+                for (int info = 0; info <= 3; info++)
+                    guide.pStepList[info + 1] = new BaseGuideStep { data = new[] { 0, 0, info }, eft = new[] { -5 } };
+                guide.pStepList[0] = guide.pStepList[1];
                 _fx.Clear();
-                guide.SetStep(0); // step 0: silent
-                guide.SetStep(1);
-                foreach (var info in new[] { 1, 2, 3 })
-                {
-                    guide.pNowStep.data[2] = info;
-                    guide.pNowStep.eft[0] = -5;
-                    guide.SetStep(info + 1);
-                }
+                for (int step = 0; step <= 4; step++) guide.SetStep(step); // step 0: silent, a text step though
                 Assert.Equal(new[]
                 {
                     "Welcome", Loc.Get("guide_enter_next"), Loc.Get("guide_enter_confirm"),
@@ -564,8 +552,7 @@ namespace Richman11Accessibility.Tests
             try
             {
                 var names = new[] { "Title/Txt1", "Finish/Name/Text", "Finish/Cash/Title", "Finish/Deposit/Title", "Finish/Land/Title", "message/text" };
-                foreach (var n in names) Txt(fin.AssetTransf, n, n);
-                fin.AssetTransf.Find("message").gameObject.SetActive(false);
+                foreach (var n in names) fin.SetText(n, n);
                 _fx.Clear();
                 fin.Open();
                 fin.OnMessageClick();

@@ -1,7 +1,9 @@
 // Stand-in for the game's battle info panels (uMessage, uMessageBoss, uMessageAssets, uMinimap),
-// the tutorial (uGuide with its steps) and the results screen (uFinish). Each panel holds the children
-// the mod reads; the host and the tests fill their texts (SetText, SetShown) and fields, and call the
-// methods the game calls. The panels' own reactions to keys are not rebuilt.
+// the tutorial (uGuide with its steps) and the results screen (uFinish). Each panel builds the children
+// the mod reads in its constructor (rows through its AddUnit); the host and the tests fill their texts
+// (SetText, SetShown) and fields, and call the methods the game calls. uGuide.SetStep takes the step
+// from the tutorial's steps; the panels' own reactions to keys are not rebuilt.
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -22,16 +24,29 @@ public partial class uMessage : BaseUIAction
 }
 
 /// <summary>The boss intro panel: texts at "Di/Title/name" and "Di/Title/Text", and one skill
-/// unit per skill with a child "title".</summary>
+/// unit per skill with a child "title" (a unit not used is hidden).</summary>
 public partial class uMessageBoss : BaseUIAction
 {
     public static uMessageBoss Instance;
 
     public Transform[] skillunit = new Transform[0];
 
+    public uMessageBoss()
+    {
+        foreach (var path in new[] { "Di/Title/name", "Di/Title/Text" }) AddText(AssetTransf, path);
+    }
+
     public void OnOpenInit() { }
 
     public void CheckTouchEvent(eTouchType type, eJoyType state, int p, float value1 = 0f, float value2 = 0f) { }
+
+    /// <summary>For the host and tests: adds a skill unit (Skill0, Skill1, ...) whose "title" shows title.</summary>
+    public void AddUnit(string title)
+    {
+        var unit = AssetTransf.Add("Skill" + skillunit.Length);
+        AddText(unit, "title").text = title;
+        skillunit = new List<Transform>(skillunit) { unit }.ToArray();
+    }
 }
 
 /// <summary>The assets panel: "Di/Title/place", and iShowNum rows with children "name", "build", "number".</summary>
@@ -42,15 +57,37 @@ public partial class uMessageAssets : BaseUIAction
     public int iShowNum;
     public Transform[] pDataList = new Transform[0];
 
+    public uMessageAssets()
+    {
+        AddText(AssetTransf, "Di/Title/place");
+    }
+
     public void OnOpenInit() { }
 
     public void CheckTouchEvent(eTouchType type, eJoyType state, int p, float value1 = 0f, float value2 = 0f) { }
+
+    /// <summary>For the host and tests: adds a row (Row0, Row1, ...) showing name, build and number,
+    /// and counts it in iShowNum.</summary>
+    public void AddUnit(string name, string build, string number)
+    {
+        var row = AssetTransf.Add("Row" + pDataList.Length);
+        AddText(row, "name").text = name;
+        AddText(row, "build").text = build;
+        AddText(row, "number").text = number;
+        pDataList = new List<Transform>(pDataList) { row }.ToArray();
+        iShowNum = pDataList.Length;
+    }
 }
 
 /// <summary>The map overview: texts at "Message/model|gift|cash|deposit|price|condition".</summary>
 public partial class uMinimap : BaseUIAction
 {
     public static uMinimap Instance;
+
+    public uMinimap()
+    {
+        foreach (var f in new[] { "model", "gift", "cash", "deposit", "price", "condition" }) AddText(AssetTransf, "Message/" + f);
+    }
 
     public void OnOpenInit() { }
 }
@@ -65,28 +102,47 @@ public class BaseGuideStep
     public int[] eft = new int[1];
 }
 
-/// <summary>The tutorial overlay. texInfo holds the step's Text.</summary>
+/// <summary>The tutorial overlay. texInfo (child "texInfo") holds the step's Text; pStepList holds
+/// the tutorial's steps by number.</summary>
 public partial class uGuide : BaseUIAction
 {
     public static uGuide Instance;
 
+    public Dictionary<int, BaseGuideStep> pStepList = new Dictionary<int, BaseGuideStep>();
     public BaseGuideStep pNowStep;
     public Transform texInfo;
     /// <summary>True while the tutorial waits for the player's key.</summary>
     public bool bWait = true;
 
+    public uGuide()
+    {
+        texInfo = AddText(AssetTransf, "texInfo").transform;
+    }
+
     public bool IsWait() => bWait;
 
-    public void SetStep(int step) { }
+    /// <summary>Shows step: its entry in pStepList becomes pNowStep (none for a step not listed).</summary>
+    public void SetStep(int step)
+    {
+        pStepList.TryGetValue(step, out pNowStep);
+    }
 
     public void CheckTouchEvent(eTouchType type, eJoyType state, int p, float value1 = 0f, float value2 = 0f) { }
 }
 
 /// <summary>The results screen: "Title/Txt1", "Finish/Name/Text", "Finish/Cash/Title",
-/// "Finish/Deposit/Title", "Finish/Land/Title", and the battle info panel "message" with "message/text".</summary>
+/// "Finish/Deposit/Title", "Finish/Land/Title", and the battle info panel "message" with "message/text",
+/// hidden until the battle info button shows it.</summary>
 public partial class uFinish : BaseUIAction
 {
     public static uFinish Instance;
+
+    public uFinish()
+    {
+        foreach (var path in new[] { "Title/Txt1", "Finish/Name/Text", "Finish/Cash/Title", "Finish/Deposit/Title", "Finish/Land/Title", "message/text" })
+            AddText(AssetTransf, path);
+        AssetTransf.Find("message").gameObject.SetActive(false);
+    }
 
     public void OnOpenInit() { }
 
