@@ -305,9 +305,8 @@ namespace Richman11Accessibility.Tests
         {
             Text("GetText:169", "玩家");
             var r = NewRoom(true, -1, 2, -1, -1);
-            r.pSettingUnit = new[] { Btn("队伍设置") };
-            r.pTeam = new[] { new[] { Tog("lan", true), Tog("red", false), Tog("yellow", false), Tog("green", false) } };
-            r.pSetting = new[] { new[] { Tog("player", true), Tog("computer", false), Tog("close", false) } };
+            r.AddSetting("队伍设置");
+            r.pTeam[0][0].isOn = r.pSetting[0][0].isOn = r.pSetting[2][1].isOn = true;
             WithRoom(new cRoomInfo { net = 0 }, () =>
             {
                 _fx.Clear();
@@ -336,7 +335,7 @@ namespace Richman11Accessibility.Tests
                     r.iSettingSelect = 0; r.iTeamOptSelect = 0;
                     r.SetSelectTeamOpt();
                     _fx.Frame(KeyCode.DownArrow);
-                    r.OnChangeOpt(Tog("computer", true), 21);
+                    r.OnChangeOpt(r.pSetting[2][1], 21);
                     Assert.Equal(4, r.iTeamOptSelect);
                     Assert.Equal(new[] { "队伍设置", Loc.Get("room_setting_unfold"),
                         Loc.Get("room_team_color", 1, Loc.Get("room_color_blue")) + " " + Loc.Get("room_selected"),
@@ -350,7 +349,6 @@ namespace Richman11Accessibility.Tests
         [Fact]
         public void D12_OnlineOwnerStepsThroughSeatsAndKicks()
         {
-            if (uPopup.Instance == null) new uPopup();
             var room = new cRoomInfo { net = 1 };
             room.player = new[]
             {
@@ -408,7 +406,8 @@ namespace Richman11Accessibility.Tests
             h.Open();
             try
             {
-                h.OnClickTab(Tog("t1", true), 1);
+                h.pToggle[1].isOn = true;
+                h.OnClickTab(h.pToggle[1], 1);
                 h.SetStaffInfoData();
                 h.SetBossInfoData();
                 h.OnClickCard(0);
@@ -444,7 +443,7 @@ namespace Richman11Accessibility.Tests
                 Assert.Equal(new[] { Loc.Get("load_hint"), "自动存档：空", "存档2。地图：魔王城。第12天" }, _fx.Spoken);
 
                 BattleMgr.StartBattle(2);
-                BattleMgr.Data = new BattleData { sMapName = "台北" };
+                BattleMgr.Data.sMapName = "台北";
                 _fx.Wait(0.35f);                         // the keyboard's own Enter cooldown
                 _fx.Clear();
                 save.Open();

@@ -1,8 +1,10 @@
 // Stand-in for the game's room lobby (uRoomEdit), help screen (uHelp), popups (uPopup, uPopupGame),
 // save/load screens (uLoad, uSave, LoadSaveComponent and its save data), and the members of the
 // shared game classes the room, popup and message files read (room seats, text tables, money and
-// map names). State is plain public fields the host and tests set; the
-// screens' own reactions to keys are not rebuilt: the host and the tests call those methods.
+// map names). The room holds its four seat rows of option toggles and the help screen its six tab
+// toggles, as the game lays them out; uRoomEdit.AddSetting adds a setting row. State is plain public
+// fields the host and tests set; the screens' own reactions to keys are not rebuilt (the room's
+// Space and Escape only enter and leave character selection): the host and the tests call those methods.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -35,19 +37,32 @@ public partial class uRoomEdit : BaseUIAction
     public int iSelectSet;
     public Button[] pSettingUnit = new Button[0];
     /// <summary>Per seat row: team colour toggles named "lan", "red", "yellow", "green".</summary>
-    public Toggle[][] pTeam = new Toggle[0][];
+    public Toggle[][] pTeam = new Toggle[4][];
     /// <summary>Per seat row: control type toggles named "player", "computer", "close".</summary>
-    public Toggle[][] pSetting = new Toggle[0][];
+    public Toggle[][] pSetting = new Toggle[4][];
+
+    /// <summary>The four seat rows Seat1..Seat4, each with its colour and control type toggles (all off).</summary>
+    public uRoomEdit()
+    {
+        for (int n = 0; n < 4; n++)
+        {
+            var seat = AssetTransf.Add("Seat" + (n + 1));
+            Toggle[] Toggles(params string[] names) => names.Select(c => seat.Add(c).gameObject.AddComponent<Toggle>()).ToArray();
+            pTeam[n] = Toggles("lan", "red", "yellow", "green");
+            pSetting[n] = Toggles("player", "computer", "close");
+        }
+    }
 
     public void OnOpenInit() { }
 
     /// <summary>The close button: closes the screen.</summary>
     public void OnClose() => Close();
 
-    /// <summary>Space on a seat enters character selection; other keys are the game's own.</summary>
+    /// <summary>Space on a seat enters character selection, Escape leaves it; other keys are the game's own.</summary>
     public void CheckTouchEvent(eTouchType type, eJoyType state, int p, float value1 = 0f, float value2 = 0f)
     {
         if (state == eJoyType.Space && !bSelectStaff) bSelectStaff = true;
+        else if (state == eJoyType.Escape && bSelectStaff) bSelectStaff = false;
     }
 
     /// <summary>The pointer over a character: the screen redraws the character choice.</summary>
@@ -58,11 +73,8 @@ public partial class uRoomEdit : BaseUIAction
     public void SetSelectSetting() { }
     public void SetSelectTeamOpt() { }
 
-    /// <summary>A seat row clicked: it becomes the selected seat.</summary>
-    public void OnPlayerClick(int i)
-    {
-        if (i >= 0) iPlayerSelect = i;
-    }
+    /// <summary>A seat row clicked: it becomes the selected seat (-1, the wallpaper: none).</summary>
+    public void OnPlayerClick(int i) => iPlayerSelect = i;
 
     /// <summary>Character i picked for seat pos.</summary>
     public void OnStaffClickPos(int i, int pos)
@@ -73,8 +85,17 @@ public partial class uRoomEdit : BaseUIAction
     /// <summary>The settings fold button.</summary>
     public void OnClickSettingFold() => bSettingFold = !bSettingFold;
 
-    /// <summary>A seat option toggle changed; i is seat*10 + option.</summary>
+    /// <summary>A seat's control type toggle changed (the game calls this for each toggle whose isOn
+    /// changes); i is seat*10 + option.</summary>
     public void OnChangeOpt(Toggle toggle, int i) { }
+
+    /// <summary>For the host and tests: adds a setting row, a button showing label in its child Text.</summary>
+    public void AddSetting(string label)
+    {
+        var row = AssetTransf.Add("Setting" + pSettingUnit.Length);
+        AddText(row, "Text").text = label;
+        pSettingUnit = pSettingUnit.Append(row.gameObject.AddComponent<Button>()).ToArray();
+    }
 
     /// <summary>Removes the online player at seat pos: the seat becomes open.</summary>
     public void KickPlayer(int pos)
@@ -112,6 +133,8 @@ public partial class uHelp : BaseUIAction
     public static uHelp Instance;
 
     public int iNowToggle;
+    /// <summary>The six tab toggles Toggle0..Toggle5 (all off); the game calls OnClickTab for each one that changes.</summary>
+    public Toggle[] pToggle;
     public int iStaffPage;
     public int iMaxStaffShowNum = 8;
     public int iSelectStaff;
@@ -120,6 +143,11 @@ public partial class uHelp : BaseUIAction
     public int iSelectBossLevel;
     public int[] bossList = new int[0];
     public int[] pCardIDList = new int[0];
+
+    public uHelp()
+    {
+        pToggle = Enumerable.Range(0, 6).Select(i => AssetTransf.Add("Toggle" + i).gameObject.AddComponent<Toggle>()).ToArray();
+    }
 
     public void OnOpenInit() { }
 
