@@ -628,7 +628,7 @@ namespace Richman11Accessibility
                 "Tile {0}.");
             Add("browse_all_owner",
                 "所有。",
-                "owned.");
+                " owned.");
             Add("browse_level",
                 "等级{0}。",
                 "Level {0}.");

@@ -385,22 +385,27 @@ namespace Richman11Accessibility.Tests
         [Fact]
         public void E13_MapBrowseWalksJunctionsJumpsAndExits()
         {
-            Board();
+            var mgr = Board();
             try
             {
                 _fx.Clear();
-                foreach (var k in new[] { KeyCode.M, KeyCode.RightArrow, KeyCode.RightArrow, KeyCode.DownArrow, KeyCode.RightArrow, KeyCode.H, KeyCode.S, KeyCode.M })
+                foreach (var k in new[] { KeyCode.M, KeyCode.RightArrow, KeyCode.RightArrow, KeyCode.DownArrow, KeyCode.RightArrow, KeyCode.H, KeyCode.S })
                     _fx.Frame(k);
+                mgr.bBoss = true; // the boss is slot 0
+                _fx.Frame(KeyCode.G);
+                _fx.Frame(KeyCode.M);
                 var fork2 = Loc.Get("browse_fwd_junction", 2);
+                var p0On2 = Sq(2, Grid.Street, "Elm。P1" + Loc.Get("browse_all_owner") + Loc.Get("browse_level", 2) + "P0。");
                 Assert.Equal(new[]
                 {
-                    Loc.Get("browse_enter") + Sq(2, Grid.Street, "Elm。P1" + Loc.Get("browse_all_owner") + Loc.Get("browse_level", 2) + "P0。"),
+                    Loc.Get("browse_enter") + p0On2,
                     Sq(3, Grid.News, fork2),
                     Loc.Get("browse_junction", 2) + Sq(4, Grid.Magic),
                     Loc.Get("browse_junction_opt", 2, 2) + Sq(5, Grid.Bank, "P1。"),
                     Sq(5, Grid.Bank, "P1。"),
                     "起始格。" + Sq(1, Grid.Bank, fork2),
                     Loc.Get("browse_jump_to", Loc.Get("browse_player", 2)) + Sq(5, Grid.Bank, "P1。" + fork2),
+                    Loc.Get("browse_jump_to", Loc.Get("browse_boss")) + p0On2,
                     Loc.Get("browse_exit"),
                 }, _fx.Spoken);
                 Assert.False(MapBrowseHandler.IsBrowseMode);

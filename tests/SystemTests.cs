@@ -219,10 +219,9 @@ namespace Richman11Accessibility.Tests
                 _fx.Clear();
                 GameTouches.Clear();
                 _fx.Frame(KeyCode.V);
-                game.tog_Auto.isOn = true;
                 _fx.Frame(KeyCode.V);
                 Assert.Equal(new[] { (eTouchType.END, eJoyType.Joy_Auto), (eTouchType.END, eJoyType.Joy_Auto) }, GameTouches);
-                Assert.Equal(new[] { Loc.Get("auto_off"), Loc.Get("auto_on") }, _fx.Spoken);
+                Assert.Equal(new[] { Loc.Get("auto_on"), Loc.Get("auto_off") }, _fx.Spoken);
             });
         }
 

@@ -2,9 +2,9 @@
 // panel), the battle manager's players and turn (BattleMgr), the board (BattleBase with its squares
 // BattleGridInfo, streets BaseMapStreet and NPCs BattleNpcInfo), the player (BattleBaseInfo), the
 // banner uWave, and the map, card and NPC texts of DataManager.
-// Screens' own reactions to keys are not rebuilt: the host and the tests set the fields and call
-// the methods (SetSelectMenu, DiceOver, CheckEndPos, ...), which do the plain version of what the
-// game does.
+// Screens' own reactions to keys are not rebuilt (but for the auto button, which the mod reads back
+// in the same call): the host and the tests set the fields and call the methods (SetSelectMenu,
+// DiceOver, CheckEndPos, ...), which do the plain version of what the game does.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
@@ -38,8 +38,12 @@ public partial class uGame : BaseUIAction
         tog_Auto = AssetTransf.Add("tog_Auto").gameObject.AddComponent<Toggle>();
     }
 
-    /// <summary>The screen's key and touch input (its own reactions are not rebuilt).</summary>
-    public void CheckTouchEvent(eTouchType type, eJoyType state, int p, float value1 = 0f, float value2 = 0f) { }
+    /// <summary>The screen's key and touch input. Of its reactions only the auto button is rebuilt:
+    /// Joy_Auto switches tog_Auto, which the mod reads back after the call.</summary>
+    public void CheckTouchEvent(eTouchType type, eJoyType state, int p, float value1 = 0f, float value2 = 0f)
+    {
+        if (state == eJoyType.Joy_Auto) tog_Auto.isOn = !tog_Auto.isOn;
+    }
 
     /// <summary>Highlights junction arrow value (-1: none chosen yet, -2: the arrows close).</summary>
     public void SetSelectArrow(int value)
@@ -107,8 +111,8 @@ public partial class BattleMgr
     public int iMapID;
     public int iNowDay = 1;
     public int iBattleModelType;
+    /// <summary>A boss battle: the boss is pStaff[0], the players follow it.</summary>
     public bool bBoss;
-    public BattleBaseInfo pBossStaff;
 
     public BattleMgr()
     {
@@ -144,7 +148,7 @@ public partial class BattleMgr
     public int GetNowDay() => iNowDay;
     public int GetBattleModelType() => iBattleModelType;
     public bool IsBoss() => bBoss;
-    public BattleBaseInfo GetBossStaff() => pBossStaff;
+    public BattleBaseInfo GetBossStaff() => bBoss && pStaff != null && pStaff.Length > 0 ? pStaff[0] : null;
 
     /// <summary>The dice of player staffpos (-1: the current one) have stopped; the host has set
     /// its iDiceNumList.</summary>
