@@ -103,8 +103,6 @@ public static class Program
         (MemberInfo)type.GetField("Instance", All & ~BindingFlags.Instance) ?? type.GetField("instance", All & ~BindingFlags.Instance)
         ?? (MemberInfo)type.GetProperty("Instance", All & ~BindingFlags.Instance) ?? type.GetProperty("instance", All & ~BindingFlags.Instance);
 
-    static readonly Dictionary<Type, BaseUIAction> unnamedScreens = new Dictionary<Type, BaseUIAction>();
-
     /// <summary>TYPE's static Instance. A screen not made yet is made (the game makes a screen when it
     /// first shows it; its constructor makes it the Instance); any other type must have one.</summary>
     static object Instance(Type type)
@@ -112,10 +110,8 @@ public static class Program
         var member = StaticInstanceMember(type);
         var value = member == null ? null : Get(member, null);
         if (value is UnityEngine.Object uo ? uo != null : value != null) return value;
-        if (!typeof(BaseUIAction).IsAssignableFrom(type) || type.IsAbstract) throw new HostError(type.Name + " has no Instance");
-        if (member != null) return Activator.CreateInstance(type);
-        if (!unnamedScreens.TryGetValue(type, out var screen)) unnamedScreens[type] = screen = (BaseUIAction)Activator.CreateInstance(type);
-        return screen;
+        if (member == null || !typeof(BaseUIAction).IsAssignableFrom(type) || type.IsAbstract) throw new HostError(type.Name + " has no Instance");
+        return Activator.CreateInstance(type);
     }
 
     static BaseUIAction Screen(string name)

@@ -63,9 +63,6 @@ namespace Richman11Accessibility.Tests
             Traverse.Create(typeof(BattleMenuHandler)).Field("_saveFocusOnCancel").SetValue(false);
         }
 
-        private static void Txt(Transform root, string path, string text) =>
-            (root.Add(path).GetComponent<Text>() ?? root.Find(path).gameObject.AddComponent<Text>()).text = text;
-
         private static string Tips(Grid t) => DataManager.Instance.Map_GetTipsName((int)t);
         private static string Day(int day) => DataManager.Instance.GetText(51 + (day - 1) % 7);
 
@@ -684,9 +681,6 @@ namespace Richman11Accessibility.Tests
             var screen = (BaseUIAction)Activator.CreateInstance(Type.GetType(name + ", Assembly-CSharp"));
             try
             {
-                if (screen is uFinish)
-                    foreach (var n in new[] { "Title/Txt1", "Finish/Name/Text", "Finish/Cash/Title", "Finish/Deposit/Title", "Finish/Land/Title" })
-                        Txt(screen.AssetTransf, n, n);
                 screen.Open();
                 _fx.Clear();
                 _fx.Frame(KeyCode.DownArrow);
