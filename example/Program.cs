@@ -219,11 +219,11 @@ public static class Program
         var steps = Steps(parts).ToList();
         object value = IsStatic(type, steps[0]) ? null : Instance(type);
         string what = type.Name;
-        foreach (var step in steps)
+        for (int k = 0; k < steps.Count; k++)
         {
-            if (value == null && what != type.Name) throw new HostError(what + " is null");
-            value = Read(value, value?.GetType() ?? type, step, what);
-            what += step.Name != null ? "." + step.Name : "[" + step.Index + "]";
+            if (value == null && k > 0) throw new HostError(what + " is null");
+            value = Read(value, k == 0 ? type : value.GetType(), steps[k], what);
+            what += steps[k].Name != null ? "." + steps[k].Name : "[" + steps[k].Index + "]";
         }
         return value;
     }
