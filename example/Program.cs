@@ -323,17 +323,13 @@ public static class Program
     static bool Reached(string raw, Type type, out object found)
     {
         found = null;
-        var parts = raw.Split('.');
-        for (int n = parts.Length - 1; n >= 1; n--)
-        {
-            Type t;
-            try { t = FindType(string.Join(".", parts.Take(n))); } catch (HostError) { continue; }
-            if (t.IsEnum) return false;
-            found = Walk(t, parts.Skip(n));
-            if (found != null && !type.IsInstanceOfType(found)) throw new HostError($"{raw} is not a {type.Name}");
-            return true;
-        }
-        return false;
+        Type t;
+        string[] rest;
+        try { (t, rest) = TypeAndRest(raw); } catch (HostError) { return false; }
+        if (t.IsEnum) return false;
+        found = Walk(t, rest);
+        if (found != null && !type.IsInstanceOfType(found)) throw new HostError($"{raw} is not a {type.Name}");
+        return true;
     }
 
     /// <summary>A UI object made from text, as the game's prefabs would be: "LABEL" gives an object named LABEL
