@@ -15,9 +15,9 @@ namespace Richman11Accessibility
     {
         /// <summary>
         /// Index into the list BuildNavOptions returns; the list is rebuilt on every use, so this
-        /// can point past its end if an option disappears.
+        /// can point past its end if an option disappears. -1 until the first press of a turn.
         /// </summary>
-        private static int _navIndex = 0;
+        private static int _navIndex = -1;
         private static bool _navActive = false;
         /// <summary>
         /// Order and time of the last announced turn start, used to drop a repeat of the same
@@ -148,8 +148,8 @@ namespace Richman11Accessibility
             var options = BuildNavOptions(staff);
             if (options.Count == 0) return;
             // Wraps in both directions; with 5 options, index 0 and dir -1 gives (0 - 1 + 5) % 5 =
-            // 4.
-            _navIndex = (_navIndex + dir + options.Count) % options.Count;
+            // 4. The first press after a reset (-1) goes to the first button, or Up to the last.
+            _navIndex = _navIndex < 0 ? (dir > 0 ? 0 : options.Count - 1) : (_navIndex + dir + options.Count) % options.Count;
             _navActive = true;
             string msg = options[_navIndex].label;
             DebugLogger.Log(LogCategory.Handler, "GameHandler", "按钮导航: " + msg);
@@ -196,7 +196,7 @@ namespace Richman11Accessibility
             return true;
         }
 
-        public static void ResetNav() { _navIndex = 0; _navActive = false; }
+        public static void ResetNav() { _navIndex = -1; _navActive = false; }
         public static bool IsNavActive { get { return _navActive; } }
 
         // ==================== 投骰子 ====================

@@ -122,12 +122,12 @@ namespace Richman11Accessibility
 			{
 				Transform assetTransf = __instance.AssetTransf;
 				// A missing child or component counts as an empty string, and the three parts are
-				// still joined with separators.
+				// still joined with separators; separators alone are not spoken.
 				string text = assetTransf.Find("Title")?.GetComponent<Text>()?.text ?? "";
 				string text2 = assetTransf.Find("Text")?.GetComponent<Text>()?.text ?? "";
 				string text3 = assetTransf.Find("Tips")?.GetComponent<Text>()?.text ?? "";
 				string text4 = (text + "。" + text2 + "。" + text3).Trim();
-				if (!string.IsNullOrEmpty(text4))
+				if (!string.IsNullOrEmpty(text4.Trim('。')))
 				{
 					Tolk.Output(text4);
 				}

@@ -290,10 +290,13 @@ namespace Richman11Accessibility
         {
             if (!IsBrowseMode) return;
 
-            // Back always ends preview first. A cancelled junction therefore returns one square,
-            // not just to the junction.
-            _isPreviewing = false;
-            _previewOptions.Clear();
+            // Back while previewing only ends the preview: the position stays at the junction.
+            if (_isPreviewing)
+            {
+                _isPreviewing = false;
+                _previewOptions.Clear();
+                return;
+            }
 
             // With an unknown way back there is nothing to step to, so the player stays put.
             if (_prevPos <= 0)

@@ -398,15 +398,15 @@ namespace Richman11Accessibility
 
         // ===== Landing Timer =====
 
-        private static System.Collections.IEnumerator WaitForLanding(string key, int type, int itemPos, float fallTime)
+        private static System.Collections.IEnumerator WaitForLanding(string key, int type, int itemPos, float fallTime, string fallId)
         {
             yield return new WaitForSeconds(fallTime);
             // This also covers a game that ended during the wait, since Deactivate cleared all
             // state.
             if (!_active || !_gameRunning) yield break;
-            // If the item was collected, bombed or deleted during the fall, its key is gone, and
-            // no ground sound may start.
-            if (!_fallSounds.ContainsKey(key)) yield break;
+            // If the item was collected, bombed or deleted during the fall, its key is gone or
+            // holds a newer item's fall loop in the reused slot, and no ground sound may start.
+            if (!_fallSounds.TryGetValue(key, out string curFallId) || curFallId != fallId) yield break;
 
             ModAudio.Stop(_fallSounds[key]);
             _fallSounds.Remove(key);
@@ -610,7 +610,7 @@ namespace Richman11Accessibility
 
             // Landing is timed by our own coroutine using pData[7] from BeginGame. If that read
             // failed, the default of 3 seconds is used.
-            MelonCoroutines.Start(WaitForLanding(key, type, itemPos, _fallDuration));
+            MelonCoroutines.Start(WaitForLanding(key, type, itemPos, _fallDuration, fallId));
         }
 
         private static void GetUnit_Postfix(MiniGame1 __instance, int i, int j)

@@ -69,7 +69,7 @@ namespace Richman11Accessibility
 
             try
             {
-                var request = UnityWebRequestMultimedia.GetAudioClip(
+                using var request = UnityWebRequestMultimedia.GetAudioClip(
                     "file:///" + path.Replace("\\", "/"),
                     AudioType.OGGVORBIS
                 );

@@ -294,9 +294,9 @@ namespace Richman11Accessibility
                     // A date of 0 or less is treated as unset and left out of the announcement.
                     if (date > 0)
                     {
-                        // date holds milliseconds since the Unix epoch. The epoch itself is
-                        // converted to local time before the milliseconds are added.
-                        DateTime dt = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1)).AddMilliseconds(date);
+                        // date holds milliseconds since the Unix epoch, converted to local time
+                        // with the offset in force at that date.
+                        DateTime dt = DateTimeOffset.FromUnixTimeMilliseconds(date).LocalDateTime;
                         dateStr = dt.ToShortDateString() + " " + dt.ToShortTimeString();
                     }
 

@@ -10,7 +10,7 @@ namespace Richman11Accessibility
         private static string _lastAnnounced = null;
         private static string _lastSetting = null;
         private static string _lastTeamOpt = null;
-        private static int _helpScrollIdx = 0;
+        private static int _helpScrollIdx = -1;
         private const float StaffClickCooldownDuration = 0.4f;
         // 进入角色选择模式后阻止自动 OnStaffClickPos，让初始 pStaffMouseIn 可见
         private static bool _justEnteredCharacterSelect = false;
@@ -548,9 +548,9 @@ namespace Richman11Accessibility
                 DataManager.Instance.GetText(63)
             };
             if (i < 0 || i >= titles.Length) return;
-            // One scroll index is shared by every tab, so it is reset here to make each tab start
-            // from its first entry.
-            _helpScrollIdx = 0;
+            // One scroll index is shared by every tab, so it is reset here to before the first
+            // entry, making each tab's first scroll read its first entry.
+            _helpScrollIdx = -1;
             Tolk.Output(titles[i], true);
             DebugLogger.Log(LogCategory.Handler, "RoomEditHandler",
                 $"uHelp 标签切换: [{i}] {titles[i]}");
@@ -640,7 +640,8 @@ namespace Richman11Accessibility
             string text = $"{DataManager.Instance.GetText(169)}{newIdx + 1}{Loc.Get("room_player_nav")}";
             DebugLogger.Log(LogCategory.Handler, "RoomEditHandler",
                 $"OnPlayerClick: iPlayerSelect={newIdx}");
-            Tolk.Output(text, true);
+            // Queued after the other OnPlayerClick postfix's seat line, which it must not cut off.
+            Tolk.Output(text, false);
             UpdateVerboseMode(__instance);
         }
 

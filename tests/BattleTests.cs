@@ -100,8 +100,9 @@ namespace Richman11Accessibility.Tests
                 _fx.Clear();
                 _fx.Frame(KeyCode.DownArrow);
                 _fx.Frame(KeyCode.DownArrow);
+                _fx.Frame(KeyCode.DownArrow);
                 _fx.Frame(KeyCode.UpArrow);
-                Assert.Equal(new[] { Loc.Get("game.nav_card"), Loc.Get("game.nav_info"), Loc.Get("game.nav_card") }, _fx.Spoken);
+                Assert.Equal(new[] { Loc.Get("game.nav_dice"), Loc.Get("game.nav_card"), Loc.Get("game.nav_info"), Loc.Get("game.nav_card") }, _fx.Spoken);
                 Assert.Empty(Got);
                 _fx.Frame(KeyCode.Return);
                 Assert.Equal(new[] { ("uGame", eTouchType.ButtonPress, eJoyType.PropCard) }, Got);
@@ -386,7 +387,8 @@ namespace Richman11Accessibility.Tests
             try
             {
                 _fx.Clear();
-                foreach (var k in new[] { KeyCode.M, KeyCode.RightArrow, KeyCode.RightArrow, KeyCode.DownArrow, KeyCode.RightArrow, KeyCode.H, KeyCode.S })
+                // Left at the junction only ends the preview (silent); Right shows the junction again.
+                foreach (var k in new[] { KeyCode.M, KeyCode.RightArrow, KeyCode.RightArrow, KeyCode.LeftArrow, KeyCode.RightArrow, KeyCode.DownArrow, KeyCode.RightArrow, KeyCode.H, KeyCode.S })
                     _fx.Frame(k);
                 mgr.bBoss = true; // the boss is slot 0
                 _fx.Frame(KeyCode.G);
@@ -397,6 +399,7 @@ namespace Richman11Accessibility.Tests
                 {
                     Loc.Get("browse_enter") + p0On2,
                     Sq(3, Grid.News, fork2),
+                    Loc.Get("browse_junction", 2) + Sq(4, Grid.Magic),
                     Loc.Get("browse_junction", 2) + Sq(4, Grid.Magic),
                     Loc.Get("browse_junction_opt", 2, 2) + Sq(5, Grid.Bank, "P1。"),
                     Sq(5, Grid.Bank, "P1。"),
@@ -686,8 +689,8 @@ namespace Richman11Accessibility.Tests
                 _fx.Frame(KeyCode.DownArrow);
                 screen.Close();
                 _fx.Frame(KeyCode.DownArrow); // the screen closed: the bar takes it
-                Assert.Single(_fx.Spoken, s => s == Loc.Get("game.nav_info"));
-                Assert.Equal(Loc.Get("game.nav_info"), _fx.Spoken.Last());
+                Assert.Single(_fx.Spoken, s => s == Loc.Get("game.nav_dice"));
+                Assert.Equal(Loc.Get("game.nav_dice"), _fx.Spoken.Last());
             }
             finally { End(screen); }
         }
@@ -710,7 +713,7 @@ namespace Richman11Accessibility.Tests
                 uGame.Instance.iNowSelectArrow = -2;
                 _fx.Clear();
                 _fx.Frame(KeyCode.DownArrow);
-                Assert.Equal(new[] { Loc.Get("game.nav_info") }, _fx.Spoken);
+                Assert.Equal(new[] { Loc.Get("game.nav_dice") }, _fx.Spoken);
             }
             finally { End(); }
         }

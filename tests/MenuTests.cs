@@ -309,6 +309,7 @@ namespace Richman11Accessibility.Tests
                     r.SetSelectCharacter();
                     Assert.Equal(new[] { Seat(2, "钱夫人"), "玩家2" + Loc.Get("room_player_nav"),
                         Loc.Get("room_char_select", 2, "阿土伯"), "钱夫人（" + Loc.Get("room_char_chosen") + "）" }, _fx.Spoken);
+                    Assert.Equal(new[] { "玩家2" + Loc.Get("room_player_nav") }, _fx.Queued); // the seat line is not cut off
 
                     _fx.Clear();
                     r.bSelectStaff = false;
@@ -555,13 +556,13 @@ namespace Richman11Accessibility.Tests
                 h.OnClickTab(Tog("t", true), tab);
                 _fx.Clear();
                 foreach (float add in new[] { -1f, -1f, -1f, 1f, 1f, 1f, -1f, -1f }) h.SetScrollShow(add);
-                Assert.Equal(new[] { Item(2), Item(3), Item(3), Item(2), Item(1), Item(1), Item(2), Item(3) }, _fx.Spoken);
+                Assert.Equal(new[] { Item(1), Item(2), Item(3), Item(2), Item(1), Item(1), Item(2), Item(3) }, _fx.Spoken);
                 h.OnClickTab(Tog("t", true), 2);    // another tab: its scroll is not read, the index starts over
                 h.SetScrollShow(-1f);
                 h.OnClickTab(Tog("t", true), tab);
                 _fx.Clear();
                 h.SetScrollShow(-1f);
-                Assert.Equal(new[] { Item(2) }, _fx.Spoken);
+                Assert.Equal(new[] { Item(1) }, _fx.Spoken);
             }
             finally { h.Close(); }
         }

@@ -199,6 +199,15 @@ namespace Richman11Accessibility.Tests
                 Assert.False(ModAudio.IsPlaying(ground.Id));
                 Assert.Equal(0.75f, GameClipSource.panStereo);
 
+                // A coin collected mid-fall, a new one in its slot: the first one's landing time leaves the new fall alone.
+                m1.Drop(0, 5);
+                _fx.Wait(0.5f);
+                m1.Collect(0, 5);
+                m1.Drop(0, 5);
+                var refill = Played.Last();
+                _fx.Wait(0.6f);
+                Assert.True(ModAudio.IsPlaying(refill.Id));
+
                 // A mine in lane 3 explodes: a panned bang and the game's bomb clip, panned left.
                 m1.pUnit[2].pList[3].iPos = 3;
                 m1.Drop(2, 3);

@@ -21,6 +21,7 @@ namespace Richman11Accessibility.Tests
     public sealed class ModFixture
     {
         private static readonly List<string> SpokenLines = new List<string>();
+        private static readonly List<string> QueuedLines = new List<string>();
         private readonly Recorder _recorder = new Recorder();
 
         public MelonMod Mod { get; }
@@ -44,6 +45,9 @@ namespace Richman11Accessibility.Tests
         /// <summary>What was spoken since the last Clear, in order.</summary>
         public List<string> Spoken => SpokenLines.ToList();
 
+        /// <summary>What was spoken since the last Clear without cutting off the line before it.</summary>
+        public List<string> Queued => QueuedLines.ToList();
+
         /// <summary>Everything spoken since the last Clear, one line each.</summary>
         public string Said => string.Join("\n", Spoken);
 
@@ -51,11 +55,14 @@ namespace Richman11Accessibility.Tests
         {
             _recorder.Lines.Clear();
             SpokenLines.Clear();
+            QueuedLines.Clear();
         }
 
-        private static void Output_Postfix(string text)
+        private static void Output_Postfix(string text, bool interrupt)
         {
-            if (!string.IsNullOrEmpty(text)) SpokenLines.Add(text);
+            if (string.IsNullOrEmpty(text)) return;
+            SpokenLines.Add(text);
+            if (!interrupt) QueuedLines.Add(text);
         }
 
         /// <summary>One frame with these keys down: time moves on, coroutines step, the open screens'

@@ -38,7 +38,7 @@ namespace UnityEngine
 
 namespace UnityEngine.Networking
 {
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
 
@@ -66,6 +66,9 @@ namespace UnityEngine.Networking
             isDone = true;
             return null;
         }
+
+        /// <summary>Releases the download; a clip already taken with GetContent stays.</summary>
+        public void Dispose() => clip = null;
 
         /// <summary>Seconds of an Ogg Vorbis file: the last page's granule position over the rate.</summary>
         private static float OggLength(byte[] data)
